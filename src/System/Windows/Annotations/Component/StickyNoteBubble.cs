@@ -1,0 +1,360 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Ink;
+using System.IO.Packaging;
+using MS.Internal;
+using System.Security;
+using MS.Internal.Annotations;
+using MS.Internal.Annotations.Component;
+using System.Windows.Annotations;
+using System.Windows.Annotations.Storage;
+
+namespace System.Windows.Annotations.Component
+{
+    /// <summary>
+    /// Event handler class for "BubbleClosed" event
+    /// </summary>
+    public delegate void BubbleClosedEventHandler(object sender, BubbleClosedEventArgs e);
+
+    /// <summary>
+    /// Event handler class for "BubbleDeleted" event
+    /// </summary>
+    public delegate void BubbleDeletedEventHandler(object sender, BubbleDeletedEventArgs e);
+
+    /// <summary>
+    /// Lays out an optional image, a textbox and an ink canvas in one panel: the image sits at a 12
+    /// unit inset with a 24 unit cell, the textbox below it, and the ink canvas is stretched to
+    /// cover the whole area so it can overlap the text.
+    /// </summary>
+    public sealed class StickyNoteBubbleContentArea : Panel
+    {
+        private TextBox _textbox; //textbox to put text in
+        private Size _cachedTextboxSize; // remember last measure size of the textbox
+        private Image _image; // image  
+        private Size _cachedImageSize; // remember last measure size of the image
+        private InkCanvas _inkcanvas; // ink canvas to put ink in
+        private Size _cachedInkCanvasSize; // remember last measure size of the inkcanvas
+        private bool _controlsCreated; // remember if we've initialized our _textbox and _inkcanvas controls
+
+        /// <summary>
+        /// Default Constructor
+        /// </summary>
+        public StickyNoteBubbleContentArea() : base() {}
+        
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        /// <param name="context">UIContext the element will run on</param>
+        public StickyNoteBubbleContentArea(UIContext context) : base(context) {}
+
+        /// <summary>
+        /// The first time it is called, this function finds the textbox, the image
+        /// and the inkcanvas among the children
+        /// </summary>
+        public override bool EnsureVisuals()
+        {
+            bool result = base.EnsureVisuals();
+
+            // Children are looked up only once; children added or replaced after the first call
+            // are not picked up unless _controlsCreated is reset.
+            if( !_controlsCreated )
+            {
+                _textbox = null;
+                _image = null;
+                _inkcanvas = null;
+                // Only the first TextBox, Image and InkCanvas found are kept; further children of
+                // the same type are ignored by layout.
+                foreach (Media.Visual v in ((IVisual)this).Children)
+                {
+                    if( _textbox == null && v is TextBox )
+                    {
+                        _textbox = v as TextBox;
+                    }
+                    else if(_image == null && v is Image )
+                    {
+                        _image = v as Image;
+                    }
+                    else if( _inkcanvas == null && v is InkCanvas)
+                    {
+                        _inkcanvas = v as InkCanvas; 
+                    }    
+                }
+                _controlsCreated = true;
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// This function will calaculate how much area we need to display all content
+        /// </summary>
+        protected override Size MeasureCore(Size constraint)
+        {
+            Size infiniteSize = new Size(Double.PositiveInfinity, Double.PositiveInfinity);
+            Size ret = constraint; //the returned size of the content area
+
+            // An infinite constraint would make the returned size infinite, so that dimension
+            // starts from zero and grows to fit the content instead.
+            if (constraint.Height == System.Double.PositiveInfinity)
+            {
+                ret.Height = 0;
+            }
+            if (constraint.Width == System.Double.PositiveInfinity)
+            {
+                ret.Width = 0;
+            }
+
+            //remember the size of each item
+            _cachedImageSize = new Size();
+            _cachedTextboxSize = new Size();
+            _cachedInkCanvasSize = new Size();
+
+            //measure image size if we have an image
+            if (_image != null)
+            {
+                _cachedImageSize = MeasureChildHelper(_image, infiniteSize, infiniteSize);
+            }
+
+            //measure inkcanvas size if we have inks
+            if (_inkcanvas != null && _inkcanvas.Ink != null)
+            {
+                Rect inkBBox = new HitTestHelper().GetBoundingBox(_inkcanvas.Ink);
+                // The ink extent is measured from the origin, so the canvas must reach the far
+                // edge of the ink bounding box, e.g. strokes spanning 40..140 wide need a 140 wide
+                // canvas.
+                _cachedInkCanvasSize = new Size( Math.Max(inkBBox.Left, inkBBox.Right), Math.Max(inkBBox.Top, inkBBox.Bottom));
+                // An empty stroke collection can yield an infinite bounding box; it is treated as
+                // having no ink.
+                if (Double.IsInfinity(_cachedInkCanvasSize.Height))
+                    _cachedInkCanvasSize.Height = 0;
+                if (Double.IsInfinity(_cachedInkCanvasSize.Width))
+                    _cachedInkCanvasSize.Width = 0;
+            }
+
+            // The image cell is the image plus 24 (12 on each side), e.g. a 200 wide image needs
+            // at least 224.
+            if (_cachedImageSize.Width != 0)
+            {
+                //Adding 24 to the image width to get the size of the cell
+                if(ret.Width < (_cachedImageSize.Width + 24))
+                {
+                    ret.Width = _cachedImageSize.Width + 24;
+                }
+            }
+
+            //textbox's width cannot be smaller than inkcanvas's width otherwise it is 
+            //considered as too small to got the space to render the ink.
+            if (_cachedInkCanvasSize.Width != 0)
+            {
+                if(ret.Width <= _cachedInkCanvasSize.Width)
+                    ret.Width = _cachedInkCanvasSize.Width;
+            }
+
+            //measure textbox if we have text
+            if (_textbox != null)
+            {
+                Size textBoxConstraint;
+
+                // The textbox gets the width less the 24 units of side padding; the width is
+                // raised to 24 first so this never goes negative.
+                if (ret.Width != 0)
+                {
+                    //Taking 24 from ret.Width to get the size the textbox gets.
+                    if(ret.Width < 24)
+                        ret.Width = 24;
+
+                    textBoxConstraint = new Size(ret.Width - 24, Double.PositiveInfinity);
+                }
+                else
+                {
+                    textBoxConstraint = new Size(Double.PositiveInfinity, Double.PositiveInfinity);
+                }
+                _cachedTextboxSize = MeasureChildHelper( _textbox, textBoxConstraint, textBoxConstraint);
+            }
+
+            // With no width from image, ink or constraint, the textbox's own desired width decides
+            // the panel width.
+            if (ret.Width == 0)
+            {
+                ret.Width = _cachedTextboxSize.Width;
+            }
+
+            //refers the inkcanvas height later
+            double heightWithouInk = 0.0;
+
+            if (_cachedTextboxSize.Height != 0)
+            {
+                heightWithouInk += _cachedTextboxSize.Height;
+            }
+            if (_cachedImageSize.Height != 0)
+            {
+                // The image adds its height plus 24 for its top and bottom inset, matching the
+                // textbox offset used in ArrangeCore.
+                heightWithouInk += (_cachedImageSize.Height + 24);
+            }
+            if (ret.Height < heightWithouInk)
+            {
+                ret.Height = heightWithouInk;
+            }
+            //the inkcanvas could be larger and should overlap on the textbox. At the same time the content area shoud grow also.
+            if (ret.Height <= _cachedInkCanvasSize.Height)
+            {
+                ret.Height = _cachedInkCanvasSize.Height;
+            }
+            // The textbox is stretched to fill the remaining height below the image so the whole
+            // area accepts typing.
+            _cachedTextboxSize.Height = ret.Height;
+
+            if (_cachedImageSize.Height != 0)
+            {
+                _cachedTextboxSize.Height -= 24;
+            }
+
+            //Update the inkcanvas size so that it will cover the whole area
+            if (ret.Height > _cachedInkCanvasSize.Height)
+            {
+                _cachedInkCanvasSize.Height = ret.Height;
+            }
+            if (ret.Width > _cachedInkCanvasSize.Width)
+            {
+                _cachedInkCanvasSize.Width = ret.Width;
+            }
+
+            return ret;
+        }
+
+        /// <summary>
+        /// This function will decide how much size should be allocated for every child element.
+        /// </summary>
+        protected override void ArrangeCore(Size arrangeSize)
+        {
+           // Draw image.
+            if (_image != null)
+            {
+                ArrangeChildHelper(_image, _cachedImageSize, arrangeSize);
+                Vector artTopLeft = new Vector();
+                if(_cachedImageSize.Width != 0 && _cachedImageSize.Height != 0)
+                {
+                    artTopLeft.X = 12;
+                    artTopLeft.Y = 12;
+                }
+
+                // A zero-sized image gets no inset so it takes no visible space.
+                _image.SetLayoutOffset(artTopLeft);
+            }
+
+            //Draw the textbox
+            if (_textbox != null)
+            {
+                ArrangeChildHelper(_textbox, _cachedTextboxSize, arrangeSize);
+                Vector textBoxTopLeft = new Vector();
+                textBoxTopLeft.X = 12;
+                if (_cachedImageSize.Height != 0)
+                {
+                    // Places the textbox below the image cell, the same image height plus 24 that
+                    // MeasureCore reserved.
+                    textBoxTopLeft.Y = _cachedImageSize.Height + 24;
+                }
+                _textbox.SetLayoutOffset(textBoxTopLeft);
+            }
+
+            //draw inkcanvas
+            if (_inkcanvas != null)
+            {
+                // An ink canvas with a zero dimension is left unarranged.
+                if( _cachedInkCanvasSize.Height != 0 && _cachedInkCanvasSize.Width != 0)
+                    ArrangeChildHelper( _inkcanvas, _cachedInkCanvasSize, arrangeSize );
+            }
+
+            // Input mode is re-applied on every arrange, so a change of InputModeProperty takes
+            // effect after the next layout pass.
+            bool toInk = ((StickyNoteBubble.InputModeType)GetValue(StickyNoteBubble.InputModeProperty) == StickyNoteBubble.InputModeType.Ink);
+            FlipInput(toInk);
+        }
+
+        /// <summary>
+        /// Z-order decides which child gets input: the last child is on top, so the chosen control
+        /// is moved to the end of Children.
+        /// </summary>
+        private void FlipInput(bool toInk)
+        {
+            // Both controls must exist; with only one there is nothing to reorder.
+            if (_inkcanvas == null || _textbox == null)
+                return; // the current input mode is not yet supported
+
+            int inkIndex = Children.IndexOf(_inkcanvas);
+            int textBoxIndex = Children.IndexOf(_textbox);
+
+            if (toInk)
+            {
+                // make sure _inkcanvas is on top
+                if (inkIndex < textBoxIndex)
+                {
+                    // Remove then Add moves the child to the end of the collection, putting it on
+                    // top.
+                    Children.Remove(_inkcanvas);
+                    Children.Add(_inkcanvas);
+                }
+            }
+            else
+            {
+                // make sure _textbox is on top
+                if (textBoxIndex < inkIndex)
+                {
+                    Children.Remove(_textbox);
+                    Children.Add(_textbox);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Creates a new instance of BubbleClosedEventArgs.
+    /// Event will travel RoutedEventID.Direct.
+    /// Launder the event into the event handler of the delegate.
+    /// </summary>
+    public class BubbleClosedEventArgs : RoutedEventArgs
+    {
+        /// <summary>
+        /// BubbleClosedEventArgs constructor
+        /// to set the RoutedEventID explicitly
+        /// </summary>
+        public BubbleClosedEventArgs(RoutedEventID de) : base()
+        {
+            SetRoutedEventID(de);
+        }
+        
+        /// <summary>
+        /// Launder the event into the event handler of the delegate.
+        /// </summary>
+        protected override void InvokeEventHandler(Delegate genericHandler, object genericTarget)
+        {
+            BubbleClosedEventHandler handler = (BubbleClosedEventHandler) genericHandler;
+            FrameworkElement target = (FrameworkElement)genericTarget;
+            handler(target, this);
+        }
+    }
+
+    public class BubbleDeletedEventArgs : RoutedEventArgs
+    {
+        /// <summary>
+        /// BubbleDeletedEventArgs constructor
+        /// to set the RoutedEventID explicitly
+        /// </summary>
+        public BubbleDeletedEventArgs(RoutedEventID de) : base()
+        {
+            SetRoutedEventID(de);
+        }
+
+        /// <summary>
+        /// Launder the event into the event handler of the delegate.
+        /// </summary>
+        protected override void InvokeEventHandler(Delegate genericHandler, object genericTarget)
+        {
+            BubbleDeletedEventHandler handler = (BubbleDeletedEventHandler) genericHandler;
+            FrameworkElement target = (FrameworkElement)genericTarget;
+            handler(target, this);
+        }
+    }
+}
