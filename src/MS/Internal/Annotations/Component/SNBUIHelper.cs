@@ -2,20 +2,14 @@ using System;
 using System.Security; 
 using System.Security.Permissions;
 using System.Windows;
-using System.Windows.Automation.Peers;
-using System.Windows.Automation.Provider; 
 using System.Windows.Annotations.Component; 
 using System.Windows.Controls; 
 using System.Windows.Controls.Primitives; 
 using System.Windows.Ink; 
 using System.Windows.Input;
 using System.Windows.Media;
-using System.Windows.Shapes; 
 using MS.Internal; 
 using MS.Internal.Annotations; 
-using MS.Internal.Permissions;
-using MS.Utility;
-using MS.Win32;
 
 namespace MS.Internal.Annotations.Component
 {

@@ -4,6 +4,11 @@ using System.Windows;
 namespace System.Windows.Annotations.Component
 {
     /// <summary>
+    /// Event handler class for "BubbleDragged" event
+    /// </summary>
+    public delegate void BubbleDraggedEventHandler(object sender, BubbleDraggedEventArgs e);
+
+    /// <summary>
     ///     Provide some basic information about state of "BubbleDragged" event.
     ///     Dragging of StickyNote causes BubbleDraggedEvent to be raised with event data of this type.
     /// </summary>

@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Annotations;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using System.Windows.Automation;
-using System.Windows.Automation.Peers;
 using System.Windows.Annotations.Component;
 
 namespace System.Windows.Annotations.Component

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Ink;
-using System.IO.Packaging;
 using MS.Internal;
 using System.Security;
 using MS.Internal.Annotations;
@@ -22,6 +21,155 @@ namespace System.Windows.Annotations.Component
     /// Event handler class for "BubbleDeleted" event
     /// </summary>
     public delegate void BubbleDeletedEventHandler(object sender, BubbleDeletedEventArgs e);
+
+    /// <summary>
+    /// A sticky note that shows text, ink and an image in one content area. It can be dragged,
+    /// resized, iconized, closed and deleted, records and plays an audio note, copies and pastes
+    /// itself as annotation XML, and hands itself to a desktop sticky-note program.
+    /// </summary>
+    public sealed class StickyNoteBubble : ContentControl
+    {
+        #region Public Types
+
+        /// <summary>
+        /// The parts of the bubble's template, marked on each part with PartProperty.
+        /// </summary>
+        public enum Part
+        {
+            Unknown,
+            Normal,
+            Attach,
+            Title,
+            Close,
+            Clear,
+            ToggleAudioUI,
+            ToggleInput,
+            Resize,
+            AudioPanel,
+            AudioPlayButton,
+            AudioRecordButton,
+            Content,
+            Icon
+        }
+
+        /// <summary>
+        /// Whether the note takes typed text or ink.
+        /// </summary>
+        public enum InputModeType
+        {
+            Text,
+            Ink
+        }
+
+        #endregion Public Types
+
+        #region Dependency Properties
+
+        /// <summary>
+        /// Marks an element of the template as one of the bubble's parts.
+        /// </summary>
+        public static readonly DependencyProperty PartProperty =
+            DependencyProperty.Register("Part", typeof(StickyNoteBubble), Part.Unknown);
+
+        // The properties below are inherited, so that the template's parts and triggers read the
+        // bubble's values.
+
+        /// <summary>
+        /// True while a desktop sticky-note program can take the note.
+        /// </summary>
+        public static readonly DependencyProperty AttachedProperty =
+            DependencyProperty.Register("Attached", typeof(StickyNoteBubble), false, true);
+
+        /// <summary>
+        /// The audio state (SNBAudioState.State) that the audio buttons show.
+        /// </summary>
+        public static readonly DependencyProperty AudioStateProperty =
+            DependencyProperty.Register("AudioState", typeof(StickyNoteBubble), SNBAudioState.State.Stop, true);
+
+        public static readonly DependencyProperty HasValidAudioDataProperty =
+            DependencyProperty.Register("HasValidAudioData", typeof(StickyNoteBubble), false, true);
+
+        public static readonly DependencyProperty IsAudioRecordEnabledProperty =
+            DependencyProperty.Register("IsAudioRecordEnabled", typeof(StickyNoteBubble), false, true);
+
+        public static readonly DependencyProperty InputModeProperty =
+            DependencyProperty.Register("InputMode", typeof(StickyNoteBubble), InputModeType.Text, true);
+
+        /// <summary>
+        /// The opacity of the bubble while the mouse is not over it.
+        /// </summary>
+        public static readonly DependencyProperty InactiveOpacityProperty =
+            DependencyProperty.Register("InactiveOpacity", typeof(StickyNoteBubble), SNBConstants.c_inactiveOpacity, true);
+
+        public static readonly DependencyProperty AudioUIVisibleProperty =
+            DependencyProperty.Register("AudioUIVisible", typeof(StickyNoteBubble), false, true);
+
+        /// <summary>
+        /// The played position of the audio note, as the audio panel shows it.
+        /// </summary>
+        public static readonly DependencyProperty BubbleClipInfoProperty =
+            DependencyProperty.Register("BubbleClipInfo", typeof(StickyNoteBubble), string.Empty, true);
+
+        #endregion Dependency Properties
+
+        #region Routed Events
+
+        public static readonly RoutedEventID BubbleDraggedEvent = new RoutedEventID("BubbleDragged", RoutingStrategy.Direct);
+        public static readonly RoutedEventID BubbleResizedEvent = new RoutedEventID("BubbleResized", RoutingStrategy.Direct);
+        public static readonly RoutedEventID BubbleExpandedEvent = new RoutedEventID("BubbleExpanded", RoutingStrategy.Direct);
+        public static readonly RoutedEventID BubbleClosedEvent = new RoutedEventID("BubbleClosed", RoutingStrategy.Direct);
+        public static readonly RoutedEventID BubbleDeletedEvent = new RoutedEventID("BubbleDeleted", RoutingStrategy.Direct);
+
+        public event BubbleDraggedEventHandler BubbleDragged
+        {
+            add { AddHandler(BubbleDraggedEvent, value); }
+            remove { RemoveHandler(BubbleDraggedEvent, value); }
+        }
+
+        public event BubbleResizedEventHandler BubbleResized
+        {
+            add { AddHandler(BubbleResizedEvent, value); }
+            remove { RemoveHandler(BubbleResizedEvent, value); }
+        }
+
+        public event BubbleExpandedEventHandler BubbleExpanded
+        {
+            add { AddHandler(BubbleExpandedEvent, value); }
+            remove { RemoveHandler(BubbleExpandedEvent, value); }
+        }
+
+        public event BubbleClosedEventHandler BubbleClosed
+        {
+            add { AddHandler(BubbleClosedEvent, value); }
+            remove { RemoveHandler(BubbleClosedEvent, value); }
+        }
+
+        public event BubbleDeletedEventHandler BubbleDeleted
+        {
+            add { AddHandler(BubbleDeletedEvent, value); }
+            remove { RemoveHandler(BubbleDeletedEvent, value); }
+        }
+
+        #endregion Routed Events
+
+        #region Public Properties
+
+        /// <summary>
+        /// False while the bubble is iconized.
+        /// </summary>
+        public bool Expanded
+        {
+            get { return _expanded; }
+        }
+
+        #endregion Public Properties
+
+        #region Private Fields
+
+        private bool _expanded = true;
+
+        #endregion Private Fields
+    }
 
     /// <summary>
     /// Lays out an optional image, a textbox and an ink canvas in one panel: the image sits at a 12
