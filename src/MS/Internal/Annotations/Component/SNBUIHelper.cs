@@ -1933,6 +1933,13 @@ namespace MS.Internal.Annotations.Component
 
         private void SetControlTabIndex(Control control, int idx)
         {
+            control.SetValue(Control.TabIndexProperty, idx);
+
+            // A focused button shows a border (see OnIsFocusedChanged).
+            if (control is Button)
+            {
+                control.IsFocusedChanged += new DependencyPropertyChangedEventHandler(OnIsFocusedChanged);
+            }
         }
 
         

@@ -152,6 +152,29 @@ namespace System.Windows.Annotations.Component
 
         #endregion Routed Events
 
+        #region Constructors
+
+        /// <summary>
+        /// Builds the bubble in its default look: the default style and its visual tree, the parts
+        /// that SNBUIHelper finds and styles, the detach button when a desktop sticky-note program
+        /// is there, the record button when a microphone is, and the inactive opacity.
+        /// </summary>
+        public StickyNoteBubble() : base()
+        {
+            SetValue(StyleProperty, SNBUIHelper.GetDefaultBubbleStyle());
+            EnsureVisuals();
+            _helper = new SNBUIHelper(this);
+
+            SetValue(AttachedProperty, SNBCoordinator.IsCoordinatoreAvaliable());
+            SetValue(IsAudioRecordEnabledProperty, SNBMediaRecorder.IsCaptureSupported);
+            _audioState.StateChanged += new EventHandler(OnAudioStateChanged);
+            _audioState.Reset();
+
+            _helper.ActivateBubble(false);
+        }
+
+        #endregion Constructors
+
         #region Public Properties
 
         /// <summary>
@@ -164,8 +187,22 @@ namespace System.Windows.Annotations.Component
 
         #endregion Public Properties
 
+        #region Private Methods
+
+        /// <summary>
+        /// AudioStateProperty always follows the top of the audio state.
+        /// </summary>
+        private void OnAudioStateChanged(object sender, EventArgs e)
+        {
+            SetValue(AudioStateProperty, _audioState.Peek());
+        }
+
+        #endregion Private Methods
+
         #region Private Fields
 
+        private readonly SNBUIHelper _helper;
+        private readonly SNBAudioState _audioState = new SNBAudioState();
         private bool _expanded = true;
 
         #endregion Private Fields
