@@ -2,13 +2,15 @@ using System;
 using System.Windows;
 using System.Windows.Annotations.Component;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 
 namespace Example
 {
     /// <summary>
-    /// A host program: it puts a sticky-note bubble on a canvas, lays it out, and prints what it
-    /// sees.
+    /// A host program: it puts a sticky-note bubble on a canvas, lays it out, prints what it sees,
+    /// and answers the bubble's events while a user (played here by raising the events the
+    /// framework would raise) works with it.
     /// </summary>
     internal static class Program
     {
@@ -16,6 +18,11 @@ namespace Example
         {
             Canvas canvas = new Canvas();
             StickyNoteBubble bubble = new StickyNoteBubble();
+            bubble.BubbleDragged += OnBubbleDragged;
+            bubble.BubbleResized += OnBubbleResized;
+            bubble.BubbleExpanded += delegate { Console.WriteLine("expanded: {0}", bubble.Expanded); };
+            bubble.BubbleClosed += OnBubbleRemoved;
+            bubble.BubbleDeleted += OnBubbleRemoved;
             canvas.Children.Add(bubble);
             Size infinite = new Size(double.PositiveInfinity, double.PositiveInfinity);
             FrameworkElement.MeasureChildHelper(bubble, infinite, infinite);
@@ -32,6 +39,44 @@ namespace Example
                 FrameworkElement element = FindPart(bubble, part);
                 Console.WriteLine("  {0,-18} {1}", part, element == null ? "-" : element.GetType().Name);
             }
+
+            FindPart(bubble, StickyNoteBubble.Part.Title).RaiseEvent(new DragDeltaEventArgs(40, 25));
+            FindPart(bubble, StickyNoteBubble.Part.Resize).RaiseEvent(new DragDeltaEventArgs(-20, 15));
+            bubble.Expanded = false;
+            Console.WriteLine("iconized: {0} x {1}", Value(bubble, FrameworkElement.WidthProperty), Value(bubble, FrameworkElement.HeightProperty));
+            bubble.Expanded = true;
+            Console.WriteLine("restored: {0} x {1} at {2}, {3}", Value(bubble, FrameworkElement.WidthProperty), Value(bubble, FrameworkElement.HeightProperty),
+                              Value(bubble, Canvas.LeftProperty), Value(bubble, Canvas.TopProperty));
+            FindPart(bubble, StickyNoteBubble.Part.Close).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            Console.WriteLine("bubbles on the canvas: {0}", canvas.Children.Count);
+        }
+
+        private static void OnBubbleDragged(object sender, BubbleDraggedEventArgs e)
+        {
+            StickyNoteBubble bubble = (StickyNoteBubble)sender;
+            bubble.SetValue(Canvas.LeftProperty, new Length(Value(bubble, Canvas.LeftProperty) + e.HorizontalChange));
+            bubble.SetValue(Canvas.TopProperty, new Length(Value(bubble, Canvas.TopProperty) + e.VerticalChange));
+            Console.WriteLine("dragged to {0}, {1}", Value(bubble, Canvas.LeftProperty), Value(bubble, Canvas.TopProperty));
+        }
+
+        private static void OnBubbleResized(object sender, BubbleResizedEventArgs e)
+        {
+            StickyNoteBubble bubble = (StickyNoteBubble)sender;
+            bubble.SetValue(FrameworkElement.WidthProperty, new Length(e.OriginalWidth + e.HorizontalChange));
+            bubble.SetValue(FrameworkElement.HeightProperty, new Length(e.OriginalHeight + e.VerticalChange));
+            Console.WriteLine("resized to {0} x {1}", Value(bubble, FrameworkElement.WidthProperty), Value(bubble, FrameworkElement.HeightProperty));
+        }
+
+        private static void OnBubbleRemoved(object sender, RoutedEventArgs e)
+        {
+            Visual bubble = (Visual)sender;
+            ((Panel)((IVisual)bubble).Parent).Children.Remove(bubble);
+            Console.WriteLine("removed: {0}", e.RoutedEventID.Name);
+        }
+
+        private static double Value(DependencyObject element, DependencyProperty lengthProperty)
+        {
+            return ((Length)element.GetValue(lengthProperty)).Value;
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Windows.Ink;
 using MS.Internal;
@@ -170,6 +171,10 @@ namespace System.Windows.Annotations.Component
             _audioState.StateChanged += new EventHandler(OnAudioStateChanged);
             _audioState.Reset();
 
+            // The parts' clicks and drags bubble up to the bubble, which tells them apart.
+            AddHandler(Button.ClickEvent, new RoutedEventHandler(OnClick));
+            AddHandler(Thumb.DragDeltaEvent, new DragDeltaEventHandler(OnDragDelta));
+
             _helper.ActivateBubble(false);
         }
 
@@ -183,11 +188,54 @@ namespace System.Windows.Annotations.Component
         public bool Expanded
         {
             get { return _expanded; }
+            set
+            {
+                if (_expanded != value)
+                {
+                    _expanded = value;
+                    _helper.ExpandBubble(value);
+                    RaiseEvent(new BubbleExpandedEventArgs(BubbleExpandedEvent));
+                }
+            }
         }
 
         #endregion Public Properties
 
         #region Private Methods
+
+        /// <summary>
+        /// A click on one of the bubble's parts.
+        /// </summary>
+        private void OnClick(object sender, RoutedEventArgs e)
+        {
+            switch (SNBUIHelper.GetControlPartValue(e.Source as FrameworkElement))
+            {
+                case Part.Close:
+                    RaiseEvent(new BubbleClosedEventArgs(BubbleClosedEvent));
+                    break;
+                case Part.Clear:
+                    RaiseEvent(new BubbleDeletedEventArgs(BubbleDeletedEvent));
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// A drag of the title moves the bubble; a drag of the resize grip sizes it.
+        /// </summary>
+        private void OnDragDelta(object sender, DragDeltaEventArgs e)
+        {
+            if (e.Source == _helper.TitleThumb)
+            {
+                RaiseEvent(new BubbleDraggedEventArgs(BubbleDraggedEvent, e.HorizontalChange, e.VerticalChange));
+            }
+            else if (e.Source == _helper.ResizeThumb)
+            {
+                RaiseEvent(new BubbleResizedEventArgs(BubbleResizedEvent,
+                                                      ((Length)GetValue(WidthProperty)).Value,
+                                                      ((Length)GetValue(HeightProperty)).Value,
+                                                      e.HorizontalChange, e.VerticalChange));
+            }
+        }
 
         /// <summary>
         /// AudioStateProperty always follows the top of the audio state.
