@@ -94,7 +94,7 @@ namespace System.Windows.Annotations.Component
             DependencyProperty.Register("IsAudioRecordEnabled", typeof(StickyNoteBubble), false, true);
 
         public static readonly DependencyProperty InputModeProperty =
-            DependencyProperty.Register("InputMode", typeof(StickyNoteBubble), InputModeType.Text, true);
+            DependencyProperty.Register("InputMode", typeof(StickyNoteBubble), InputModeType.Text, true, OnInputModeChanged);
 
         /// <summary>
         /// The opacity of the bubble while the mouse is not over it.
@@ -174,6 +174,7 @@ namespace System.Windows.Annotations.Component
             // The parts' clicks and drags bubble up to the bubble, which tells them apart.
             AddHandler(Button.ClickEvent, new RoutedEventHandler(OnClick));
             AddHandler(Thumb.DragDeltaEvent, new DragDeltaEventHandler(OnDragDelta));
+            IsMouseOverChanged += new DependencyPropertyChangedEventHandler(OnIsMouseOverChanged);
 
             _helper.ActivateBubble(false);
         }
@@ -199,6 +200,19 @@ namespace System.Windows.Annotations.Component
             }
         }
 
+        /// <summary>
+        /// While true, neither text nor ink can be entered.
+        /// </summary>
+        public bool IsReadOnly
+        {
+            get { return _isReadOnly; }
+            set
+            {
+                _isReadOnly = value;
+                _helper.SetReadOnly(value);
+            }
+        }
+
         #endregion Public Properties
 
         #region Private Methods
@@ -215,6 +229,9 @@ namespace System.Windows.Annotations.Component
                     break;
                 case Part.Clear:
                     RaiseEvent(new BubbleDeletedEventArgs(BubbleDeletedEvent));
+                    break;
+                case Part.ToggleInput:
+                    SetValue(InputModeProperty, (InputModeType)GetValue(InputModeProperty) == InputModeType.Text ? InputModeType.Ink : InputModeType.Text);
                     break;
             }
         }
@@ -238,6 +255,25 @@ namespace System.Windows.Annotations.Component
         }
 
         /// <summary>
+        /// The bubble is active, at full opacity, while the mouse is over it.
+        /// </summary>
+        private void OnIsMouseOverChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            _helper.ActivateBubble((bool)e.NewValue);
+        }
+
+        /// <summary>
+        /// Enables the text box or the ink canvas and gives it the focus; the content area puts it
+        /// on top when it is next arranged.
+        /// </summary>
+        private static void OnInputModeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            StickyNoteBubble bubble = (StickyNoteBubble)d;
+            bubble._helper.SwitchToInkMode((InputModeType)e.NewValue == InputModeType.Ink);
+            bubble._helper.FixFocus();
+        }
+
+        /// <summary>
         /// AudioStateProperty always follows the top of the audio state.
         /// </summary>
         private void OnAudioStateChanged(object sender, EventArgs e)
@@ -252,6 +288,7 @@ namespace System.Windows.Annotations.Component
         private readonly SNBUIHelper _helper;
         private readonly SNBAudioState _audioState = new SNBAudioState();
         private bool _expanded = true;
+        private bool _isReadOnly;
 
         #endregion Private Fields
     }
@@ -435,13 +472,13 @@ namespace System.Windows.Annotations.Component
             {
                 ret.Height = _cachedInkCanvasSize.Height;
             }
-            // The textbox is stretched to fill the remaining height below the image so the whole
-            // area accepts typing.
+            // The textbox is stretched to fill the height left below the image cell, where
+            // ArrangeCore places it, so the whole area accepts typing.
             _cachedTextboxSize.Height = ret.Height;
 
             if (_cachedImageSize.Height != 0)
             {
-                _cachedTextboxSize.Height -= 24;
+                _cachedTextboxSize.Height -= (_cachedImageSize.Height + 24);
             }
 
             //Update the inkcanvas size so that it will cover the whole area
