@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Windows;
 using System.Windows.Annotations.Component;
 using System.Windows.Controls;
@@ -47,8 +48,31 @@ namespace Example
             bubble.Expanded = true;
             Console.WriteLine("restored: {0} x {1} at {2}, {3}", Value(bubble, FrameworkElement.WidthProperty), Value(bubble, FrameworkElement.HeightProperty),
                               Value(bubble, Canvas.LeftProperty), Value(bubble, Canvas.TopProperty));
-            FindPart(bubble, StickyNoteBubble.Part.Close).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+
+            // Record a second of audio and play it to the end; the playback clock runs on its own
+            // thread, so the host works on the bubble inside its context's access.
+            Click(bubble, StickyNoteBubble.Part.ToggleAudioUI);
+            Click(bubble, StickyNoteBubble.Part.AudioRecordButton);
+            Thread.Sleep(1000);
+            Click(bubble, StickyNoteBubble.Part.AudioRecordButton);
+            Click(bubble, StickyNoteBubble.Part.AudioPlayButton);
+            Thread.Sleep(1500);
+            using (bubble.Context.Access())
+            {
+                Console.WriteLine("audio note: {0}, played to {1}", bubble.GetValue(StickyNoteBubble.AudioStateProperty),
+                                  bubble.GetValue(StickyNoteBubble.BubbleClipInfoProperty));
+            }
+
+            Click(bubble, StickyNoteBubble.Part.Close);
             Console.WriteLine("bubbles on the canvas: {0}", canvas.Children.Count);
+        }
+
+        private static void Click(StickyNoteBubble bubble, StickyNoteBubble.Part part)
+        {
+            using (bubble.Context.Access())
+            {
+                FindPart(bubble, part).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            }
         }
 
         private static void OnBubbleDragged(object sender, BubbleDraggedEventArgs e)

@@ -68,8 +68,8 @@ namespace System.Windows.Annotations.Component
             // fills 50.
             double mercury=_mercury*(width-2.0);
 
-            // Drawing stops only when both height and width are too small.
-            if( height< 7 && width<2)
+            // Drawing stops when either the height or the width is too small.
+            if( height< 7 || width<2)
                 return;
 
             // A bar 6 units tall centred vertically, with corners cut diagonally over 2 units at

@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
+using System.Windows.Media.Animation;
 using System.Windows.Ink;
 using MS.Internal;
 using System.Security;
@@ -174,6 +177,7 @@ namespace System.Windows.Annotations.Component
             // The parts' clicks and drags bubble up to the bubble, which tells them apart.
             AddHandler(Button.ClickEvent, new RoutedEventHandler(OnClick));
             AddHandler(Thumb.DragDeltaEvent, new DragDeltaEventHandler(OnDragDelta));
+            AddHandler(RangeBase.ValueChangedEvent, new RoutedEventHandler(OnSliderValueChanged));
             IsMouseOverChanged += new DependencyPropertyChangedEventHandler(OnIsMouseOverChanged);
 
             _helper.ActivateBubble(false);
@@ -230,6 +234,15 @@ namespace System.Windows.Annotations.Component
                 case Part.Clear:
                     RaiseEvent(new BubbleDeletedEventArgs(BubbleDeletedEvent));
                     break;
+                case Part.ToggleAudioUI:
+                    SetValue(AudioUIVisibleProperty, !(bool)GetValue(AudioUIVisibleProperty));
+                    break;
+                case Part.AudioRecordButton:
+                    OnRecordButton();
+                    break;
+                case Part.AudioPlayButton:
+                    OnPlayButton();
+                    break;
                 case Part.ToggleInput:
                     SetValue(InputModeProperty, (InputModeType)GetValue(InputModeProperty) == InputModeType.Text ? InputModeType.Ink : InputModeType.Text);
                     break;
@@ -274,11 +287,110 @@ namespace System.Windows.Annotations.Component
         }
 
         /// <summary>
-        /// AudioStateProperty always follows the top of the audio state.
+        /// AudioStateProperty always follows the top of the audio state. A pushed Record starts the
+        /// recorder, and is popped again when there is no device to record from.
         /// </summary>
         private void OnAudioStateChanged(object sender, EventArgs e)
         {
             SetValue(AudioStateProperty, _audioState.Peek());
+            if (_audioState.Peek() == SNBAudioState.State.Record)
+            {
+                _recorder.Record();
+                if (!SNBMediaRecorder.IsCaptureSupported)
+                {
+                    _audioState.Pop();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Records when stopped; otherwise stops recording, playing or pausing.
+        /// </summary>
+        private void OnRecordButton()
+        {
+            switch (_audioState.Peek())
+            {
+                case SNBAudioState.State.Stop:
+                    _audioState.Push(SNBAudioState.State.Record);
+                    break;
+                case SNBAudioState.State.Record:
+                    _recorder.Stop();
+                    SetAudio(_recorder.Audio);
+                    _audioState.Pop();
+                    break;
+                default:
+                    _player.Stop();
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Plays the audio note when stopped, pauses it while playing, and resumes it when paused.
+        /// </summary>
+        private void OnPlayButton()
+        {
+            switch (_audioState.Peek())
+            {
+                case SNBAudioState.State.Stop:
+                    if (_audio != null)
+                    {
+                        _player = new SNBMediaPlayer(_audio);
+                        _player.Changed += new EventHandler(OnPlayerChanged);
+                        _player.Stopped += new EventHandler(OnPlayerStopped);
+                        _audioState.Push(SNBAudioState.State.Play);
+                        _player.Start(new Time(0));
+                    }
+                    break;
+                case SNBAudioState.State.Play:
+                    _player.Pause();
+                    _audioState.Push(SNBAudioState.State.Pause);
+                    break;
+                case SNBAudioState.State.Pause:
+                    _player.Resume();
+                    _audioState.Pop();
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Shows the played part on the slider and the played time beside it.
+        /// </summary>
+        private void OnPlayerChanged(object sender, EventArgs e)
+        {
+            SNBMediaPlayer player = (SNBMediaPlayer)sender;
+            int position = (int)player.CurrentTime;
+            int duration = (int)player.Duration;
+            SNBAudioSilderBorder slider = SNBUIHelper.FindStyleControls(this, typeof(SNBAudioSilderBorder)) as SNBAudioSilderBorder;
+            if (slider != null && duration > 0)
+            {
+                slider.Mercury = (double)position / duration;
+            }
+            SetValue(BubbleClipInfoProperty, string.Format(CultureInfo.CurrentCulture, "{0}:{1:00}", position / 60000, position / 1000 % 60));
+        }
+
+        private void OnPlayerStopped(object sender, EventArgs e)
+        {
+            _audioState.Reset();
+            ((SNBMediaPlayer)sender).Dispose();
+            _player = null;
+        }
+
+        /// <summary>
+        /// Moving the slider seeks to that fraction of the audio note.
+        /// </summary>
+        private void OnSliderValueChanged(object sender, RoutedEventArgs e)
+        {
+            if (_player != null)
+            {
+                double fraction = (double)((FrameworkElement)e.Source).GetValue(RangeBase.ValueProperty);
+                _player.Seek(new Time((int)(fraction * (int)_player.Duration)));
+            }
+        }
+
+        private void SetAudio(Stream audio)
+        {
+            _audio = audio;
+            SetValue(HasValidAudioDataProperty, audio != null && audio.Length != 0);
         }
 
         #endregion Private Methods
@@ -287,6 +399,9 @@ namespace System.Windows.Annotations.Component
 
         private readonly SNBUIHelper _helper;
         private readonly SNBAudioState _audioState = new SNBAudioState();
+        private readonly SNBMediaRecorder _recorder = new SNBMediaRecorder();
+        private SNBMediaPlayer _player;
+        private Stream _audio;
         private bool _expanded = true;
         private bool _isReadOnly;
 
