@@ -1,7 +1,11 @@
 using System;
+using System.IO;
 using System.Reflection;
 using System.Windows;
+using System.Windows.Annotations;
 using System.Windows.Annotations.Component;
+using System.Windows.Annotations.Storage;
+using System.Windows.Controls;
 using System.Windows.Media;
 using MS.Internal.Annotations.Component;
 
@@ -21,6 +25,39 @@ namespace StickyNoteBubble.Tests
         internal static FrameworkElement Part(UIElement root, System.Windows.Annotations.Component.StickyNoteBubble.Part part)
         {
             return SNBUIHelper.FindStyleControls(root, (int)part, false);
+        }
+
+        /// <summary>
+        /// Clicks the element of the bubble's tree that has this ID, such as a tools menu item.
+        /// </summary>
+        internal static void ClickItem(Visual root, string id)
+        {
+            foreach (Visual child in ((IVisual)root).Children)
+            {
+                if (child != null && id.Equals(child.GetValue(FrameworkElement.IDProperty)))
+                {
+                    ((UIElement)child).RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
+                    return;
+                }
+                if (child != null)
+                {
+                    ClickItem(child, id);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The note as annotation XML in a stream, as the bubble puts it on the clipboard.
+        /// </summary>
+        internal static MemoryStream Store(SNBData data)
+        {
+            MemoryStream stream = new MemoryStream();
+            XmlStreamStore store = new XmlStreamStore(stream);
+            Annotation annotation = new Annotation();
+            SNBInternalHelper.ConvertToAnnotationFromSNBData(data, annotation, store);
+            store.AddAnnotation(annotation);
+            store.Flush();
+            return stream;
         }
 
         /// <summary>

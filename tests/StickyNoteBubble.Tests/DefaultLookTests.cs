@@ -73,7 +73,7 @@ namespace StickyNoteBubble.Tests
         }
 
         [Fact]
-        public void CombineImagesRefusesEmptyRectanglesAndDrawsTheForegroundOnTop()
+        public void CombineImagesRefusesEmptyRectanglesAndDrawsTheForegroundOnTopOrAlone()
         {
             ImageData gray = Bubbles.Image(8, 8, 0xE3, 0xE3, 0xE3, 0xFF);
             ImageData red = Bubbles.Image(8, 8, 0x00, 0x00, 0xFF, 0xFF);
@@ -88,6 +88,7 @@ namespace StickyNoteBubble.Tests
 
             Assert.Equal(new byte[] { 0x00, 0x00, 0xFF, 0xFF }, Bubbles.Pixel(combined, 1, 4));
             Assert.Equal(new byte[] { 0xE3, 0xE3, 0xE3, 0xFF }, Bubbles.Pixel(combined, 6, 4));
+            Assert.Equal(new byte[] { 0x00, 0x00, 0xFF, 0xFF }, Bubbles.Pixel(SNBInternalHelper.CombineImages(8, 8, null, red), 6, 4));
         }
     }
 }

@@ -101,14 +101,15 @@ namespace MS.Internal.Annotations.Component
                 // created with. This lets ImageData take the raw rows with their stride unchanged.
                 BitmapData rawFinalPixels = finalBitmap.LockBits(new Rectangle(0,0,width,height), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
                 
-                // Background DPI is read without a null check, so a call with only a foreground
-                // passes the guard above and then fails here. The pixels are copied from Scan0
-                // while the bitmap is still locked, and the lock is released only afterwards.
+                // The DPI is the background's, or the foreground's when only a foreground is
+                // given. The pixels are copied from Scan0 while the bitmap is still locked, and
+                // the lock is released only afterwards.
+                ImageData dpiSource = background != null ? background : foreground;
                 imageData = new ImageData(                                    //Direct from ImageSource to ImageData
                                                         width,
                                                         height,
-                                                        background.DpiX,
-                                                        background.DpiY,
+                                                        dpiSource.DpiX,
+                                                        dpiSource.DpiY,
                                                         System.Windows.Media.PixelFormats.ARGB32,
                                                         new ImagePalette(),
                                                         rawFinalPixels.Scan0,
@@ -874,9 +875,9 @@ namespace MS.Internal.Annotations.Component
                     imageEncoder.Add(imageData);
                     imageEncoder.Save(memoryStream); //save to memory stream
                     if (memoryStream != null) ((Stream)memoryStream).Close();
-                    // GetBuffer is still readable after Close on a MemoryStream. It returns the
-                    // whole internal buffer, which can include unused bytes past the image length.
-                    output = Convert.ToBase64String(memoryStream.GetBuffer());
+                    // ToArray is still readable after Close on a MemoryStream, and returns only the
+                    // image's bytes, not the unused end of the internal buffer.
+                    output = Convert.ToBase64String(memoryStream.ToArray());
                 
                 }
                 catch (Exception) // may fail to convert image (e.g. which has zero sized width or height)

@@ -13,6 +13,7 @@ using MS.Internal.Annotations;
 using MS.Internal.Annotations.Component;
 using System.Windows.Annotations;
 using System.Windows.Annotations.Storage;
+using System.Xml;
 
 namespace System.Windows.Annotations.Component
 {
@@ -219,6 +220,19 @@ namespace System.Windows.Annotations.Component
 
         #endregion Public Properties
 
+        #region Public Methods
+
+        /// <summary>
+        /// Puts newMenu in place of the tools menu. Its items whose IDs are BubbleCopy and
+        /// BubblePaste copy and paste the note.
+        /// </summary>
+        public void ReplaceMenu(Menu newMenu)
+        {
+            _helper.ReplaceMenu(newMenu);
+        }
+
+        #endregion Public Methods
+
         #region Private Methods
 
         /// <summary>
@@ -226,7 +240,18 @@ namespace System.Windows.Annotations.Component
         /// </summary>
         private void OnClick(object sender, RoutedEventArgs e)
         {
-            switch (SNBUIHelper.GetControlPartValue(e.Source as FrameworkElement))
+            FrameworkElement source = e.Source as FrameworkElement;
+            string id = source == null ? null : source.GetValue(IDProperty) as string;
+            if (id == SNBConstants.ro_miIDs[0])
+            {
+                CopyToClipboard();
+            }
+            else if (id == SNBConstants.ro_miIDs[1])
+            {
+                PasteFromClipboard();
+            }
+
+            switch (SNBUIHelper.GetControlPartValue(source))
             {
                 case Part.Close:
                     RaiseEvent(new BubbleClosedEventArgs(BubbleClosedEvent));
@@ -260,9 +285,7 @@ namespace System.Windows.Annotations.Component
             }
             else if (e.Source == _helper.ResizeThumb)
             {
-                RaiseEvent(new BubbleResizedEventArgs(BubbleResizedEvent,
-                                                      ((Length)GetValue(WidthProperty)).Value,
-                                                      ((Length)GetValue(HeightProperty)).Value,
+                RaiseEvent(new BubbleResizedEventArgs(BubbleResizedEvent, LengthValue(WidthProperty), LengthValue(HeightProperty),
                                                       e.HorizontalChange, e.VerticalChange));
             }
         }
@@ -387,6 +410,149 @@ namespace System.Windows.Annotations.Component
             }
         }
 
+        /// <summary>
+        /// Puts the note on the clipboard as annotation XML, and its text as text.
+        /// </summary>
+        private void CopyToClipboard()
+        {
+            MemoryStream stream = new MemoryStream();
+            XmlStreamStore store = new XmlStreamStore(stream);
+            Annotation annotation = new Annotation();
+            SNBInternalHelper.ConvertToAnnotationFromSNBData(GetData(), annotation, store);
+            store.AddAnnotation(annotation);
+            store.Flush();
+
+            DataObject dataObject = new DataObject();
+            dataObject.SetData(SNBInternalHelper.ro_CAFDataFormat.Name, stream);
+            if (_helper.TextControl != null)
+            {
+                dataObject.SetData(DataFormats.UnicodeText, _helper.TextControl.Text);
+            }
+            Clipboard.SetDataObject(dataObject);
+        }
+
+        /// <summary>
+        /// Takes a whole note from the clipboard; else adds its ink, text or bitmap to the note.
+        /// </summary>
+        private void PasteFromClipboard()
+        {
+            IDataObject dataObject = Clipboard.GetDataObject();
+            if (dataObject == null)
+            {
+                return;
+            }
+
+            SNBInternalHelper.ClipboardFormats formats = SNBInternalHelper.CheckDataFormat(dataObject);
+            if ((formats & SNBInternalHelper.ClipboardFormats.Caf) != 0)
+            {
+                ApplyData(SNBInternalHelper.GetSNBDataFromMemoryStream((MemoryStream)dataObject.GetData(SNBInternalHelper.ro_CAFDataFormat.Name)));
+            }
+            else if ((formats & SNBInternalHelper.ClipboardFormats.ISF) != 0 && _helper.InkCanvas != null)
+            {
+                _helper.InkCanvas.Ink.Load(((MemoryStream)dataObject.GetData(StrokeCollection.InkSerializedFormat)).ToArray());
+            }
+            else if ((formats & SNBInternalHelper.ClipboardFormats.UnicodeText) != 0 && _helper.TextControl != null)
+            {
+                _helper.TextControl.Text += (string)dataObject.GetData(DataFormats.UnicodeText);
+            }
+            else if ((formats & SNBInternalHelper.ClipboardFormats.Bitmap) != 0 && _helper.ImageElement != null)
+            {
+                _helper.ImageElement.Source = (ImageData)dataObject.GetData(DataFormats.Bitmap);
+            }
+        }
+
+        /// <summary>
+        /// Gathers the note: text as Xaml, ink as base64, the image, the audio, and the metadata
+        /// (position and size where set, creation time, iconized, colour, caption, thumbnail).
+        /// </summary>
+        private SNBData GetData()
+        {
+            SNBData data = new SNBData();
+            if (_helper.TextControl != null && _helper.TextControl.Text.Length != 0)
+            {
+                data.Data.Text.Xaml = "<Paragraph>" + SecurityElement.Escape(_helper.TextControl.Text) + "</Paragraph>";
+            }
+            if (_helper.InkCanvas != null && _helper.InkCanvas.Ink.Strokes.Count != 0)
+            {
+                data.Data.Ink = Convert.ToBase64String(_helper.InkCanvas.Ink.Save());
+            }
+            if (_helper.ImageElement != null)
+            {
+                data.Data.Snippet.Image = _helper.ImageElement.Source;
+            }
+            data.Data.Audio = _audio;
+
+            if (ReadLocalValue(Canvas.LeftProperty) != UnsetValue.Instance && ReadLocalValue(Canvas.TopProperty) != UnsetValue.Instance)
+            {
+                data.MetaData.Position = new Point(LengthValue(Canvas.LeftProperty), LengthValue(Canvas.TopProperty));
+            }
+            if (ReadLocalValue(WidthProperty) != UnsetValue.Instance && ReadLocalValue(HeightProperty) != UnsetValue.Instance)
+            {
+                data.MetaData.Size = new Size(LengthValue(WidthProperty), LengthValue(HeightProperty));
+            }
+            data.MetaData.CreationTimeUtc = _creationTimeUtc;
+            data.MetaData.Iconized = !_expanded;
+            data.MetaData.Color = _color;
+            if (_helper.TitleText != null)
+            {
+                data.MetaData.Caption = (string)_helper.TitleText.GetValue(Controls.Text.TextContentProperty);
+            }
+            data.MetaData.Thumbnail = _helper.GetBubbleThumbnail();
+            return data;
+        }
+
+        /// <summary>
+        /// Shows a pasted note in this bubble.
+        /// </summary>
+        private void ApplyData(SNBData data)
+        {
+            if (_helper.TextControl != null)
+            {
+                XmlDocumentFragment xaml = new XmlDocument().CreateDocumentFragment();
+                xaml.InnerXml = data.Data.Text.Xaml;
+                _helper.TextControl.Text = xaml.InnerText;
+            }
+            if (_helper.InkCanvas != null)
+            {
+                _helper.InkCanvas.Ink.Strokes.Clear();
+                if (data.Data.Ink.Length != 0)
+                {
+                    _helper.InkCanvas.Ink.Load(Convert.FromBase64String(data.Data.Ink));
+                }
+            }
+            if (_helper.ImageElement != null)
+            {
+                _helper.ImageElement.Source = data.Data.Snippet.Image;
+            }
+            SetAudio(data.Data.Audio);
+
+            _color = data.MetaData.Color;
+            _helper.ApplyColor(_color);
+            if (_helper.TitleText != null)
+            {
+                _helper.TitleText.SetValue(Controls.Text.TextContentProperty, data.MetaData.Caption);
+            }
+            if (data.MetaData.Size != null)
+            {
+                Size size = (Size)data.MetaData.Size;
+                SetValue(WidthProperty, new Length(size.Width));
+                SetValue(HeightProperty, new Length(size.Height));
+            }
+            if (data.MetaData.Position != null)
+            {
+                Point position = (Point)data.MetaData.Position;
+                SetValue(Canvas.LeftProperty, new Length(position.X));
+                SetValue(Canvas.TopProperty, new Length(position.Y));
+            }
+            // Iconized last, so that the bubble remembers the pasted size and position.
+            Expanded = !data.MetaData.Iconized;
+        }
+
+        private double LengthValue(DependencyProperty dp)
+        {
+            return ((Length)GetValue(dp)).Value;
+        }
+
         private void SetAudio(Stream audio)
         {
             _audio = audio;
@@ -404,6 +570,8 @@ namespace System.Windows.Annotations.Component
         private Stream _audio;
         private bool _expanded = true;
         private bool _isReadOnly;
+        private Color _color = SNBUIHelper.DefaultBackgroundColor;
+        private readonly DateTime _creationTimeUtc = DateTime.UtcNow;
 
         #endregion Private Fields
     }
