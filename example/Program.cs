@@ -5,6 +5,7 @@ using System.Windows.Annotations.Component;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
+using Microsoft.StickyNotes;
 
 namespace Example
 {
@@ -63,6 +64,15 @@ namespace Example
                                   bubble.GetValue(StickyNoteBubble.BubbleClipInfoProperty));
             }
 
+            // Type a line and detach the note to the desktop sticky-note program.
+            ((TextBox)Find(bubble, element => element is TextBox)).Text = "Call the plumber";
+            Click(bubble, StickyNoteBubble.Part.Attach);
+            foreach (CreateNewStickyNoteArgs note in StickyNoteCoordinator.Coordinator.Notes)
+            {
+                Console.WriteLine("desktop note: {0} x {1}, colour {2:X2}{3:X2}{4:X2}, created {5:u}, text {6}", note.Width, note.Height,
+                                  note.Color.R, note.Color.G, note.Color.B, note.CreationTime, note.Text);
+            }
+
             Click(bubble, StickyNoteBubble.Part.Close);
             Console.WriteLine("bubbles on the canvas: {0}", canvas.Children.Count);
         }
@@ -109,14 +119,19 @@ namespace Example
         /// </summary>
         private static FrameworkElement FindPart(Visual root, StickyNoteBubble.Part part)
         {
+            return Find(root, element => (StickyNoteBubble.Part)element.GetValue(StickyNoteBubble.PartProperty) == part);
+        }
+
+        private static FrameworkElement Find(Visual root, Predicate<FrameworkElement> match)
+        {
             foreach (Visual child in ((IVisual)root).Children)
             {
                 FrameworkElement element = child as FrameworkElement;
-                if (element != null && (StickyNoteBubble.Part)element.GetValue(StickyNoteBubble.PartProperty) == part)
+                if (element != null && match(element))
                 {
                     return element;
                 }
-                FrameworkElement found = child == null ? null : FindPart(child, part);
+                FrameworkElement found = child == null ? null : Find(child, match);
                 if (found != null)
                 {
                     return found;

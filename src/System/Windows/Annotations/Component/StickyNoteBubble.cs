@@ -259,6 +259,9 @@ namespace System.Windows.Annotations.Component
                 case Part.Clear:
                     RaiseEvent(new BubbleDeletedEventArgs(BubbleDeletedEvent));
                     break;
+                case Part.Attach:
+                    SNBCoordinator.CreateNewSticky(GetData());
+                    break;
                 case Part.ToggleAudioUI:
                     SetValue(AudioUIVisibleProperty, !(bool)GetValue(AudioUIVisibleProperty));
                     break;
