@@ -2,7 +2,6 @@
 // its template. No released framework with this API runs here, so this is a plain replacement
 // written from the component's calls; the controls hold their values and raise their events, and
 // nothing is drawn.
-using System.Collections.ObjectModel;
 using System.Windows.Media;
 
 namespace System.Windows.Controls

@@ -13,15 +13,13 @@ using System.Runtime.InteropServices;
 namespace System.Windows
 {
     /// <summary>
-    /// Base of objects that can be made unchangeable to be shared.
+    /// Base of objects that can be made unchangeable to be shared. Nothing here changes a shared
+    /// brush or pen, so there is nothing to guard.
     /// </summary>
     public abstract class Changeable
     {
-        public bool IsChangeable { get; private set; } = true;
-
         public void MakeUnchangeable()
         {
-            IsChangeable = false;
         }
     }
 
@@ -188,10 +186,7 @@ namespace System.Windows.Media
     {
         public Pen(Brush brush, double thickness)
         {
-            Brush = brush;
         }
-
-        public Brush Brush { get; private set; }
     }
 
     public abstract class Transform
@@ -202,13 +197,7 @@ namespace System.Windows.Media
     {
         public TranslateTransform(double x, double y)
         {
-            X = x;
-            Y = y;
         }
-
-        public double X { get; private set; }
-
-        public double Y { get; private set; }
     }
 
     public class ScaleTransform : Transform
@@ -216,12 +205,9 @@ namespace System.Windows.Media
         public ScaleTransform(double scaleX, double scaleY)
         {
             ScaleX = scaleX;
-            ScaleY = scaleY;
         }
 
         public double ScaleX { get; private set; }
-
-        public double ScaleY { get; private set; }
     }
 
     public abstract class PathSegment
@@ -273,37 +259,21 @@ namespace System.Windows.Media
     }
 
     /// <summary>
-    /// Keeps each geometry drawn on it, with its brush and pen.
+    /// Keeps each geometry drawn on it.
     /// </summary>
     public class DrawingContext
     {
-        private readonly List<Drawn> _drawn = new List<Drawn>();
+        private readonly List<Geometry> _drawn = new List<Geometry>();
 
-        public IList<Drawn> Drawn
+        public IList<Geometry> Drawn
         {
             get { return _drawn; }
         }
 
         public void DrawGeometry(Brush brush, Pen pen, Geometry geometry)
         {
-            _drawn.Add(new Drawn(brush, pen, geometry));
+            _drawn.Add(geometry);
         }
-    }
-
-    public sealed class Drawn
-    {
-        internal Drawn(Brush brush, Pen pen, Geometry geometry)
-        {
-            Brush = brush;
-            Pen = pen;
-            Geometry = geometry;
-        }
-
-        public Brush Brush { get; private set; }
-
-        public Pen Pen { get; private set; }
-
-        public Geometry Geometry { get; private set; }
     }
 
     /// <summary>

@@ -3,13 +3,11 @@
 // device, so this is a plain replacement written from the component's calls: discovery lists one
 // stand-in microphone, the capture engine records silence for as long as it runs, and the playback
 // clock keeps real time and plays nothing.
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using System.Windows.Media.Animation;
-using System.Windows.Media.Core;
 using System.Windows.Media.Types;
 
 namespace System.Discovery

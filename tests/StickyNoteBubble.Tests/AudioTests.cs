@@ -106,7 +106,7 @@ namespace StickyNoteBubble.Tests
             slider.Mercury = 0.5;
 
             Assert.Equal(2, slider.Drawing.Drawn.Count);
-            PathFigure filled = ((PathGeometry)slider.Drawing.Drawn[1].Geometry).Figures[0];
+            PathFigure filled = ((PathGeometry)slider.Drawing.Drawn[1]).Figures[0];
             Assert.Equal(new Point(48, 5), filled.Segments[1].Point);
 
             slider.Mercury = 0;
