@@ -45,6 +45,10 @@ namespace StickyNoteBubble.Tests
             }
 
             Assert.Equal(bubble.GetValue(Bubble.InactiveOpacityProperty), bubble.GetValue(UIElement.OpacityProperty));
+
+            Bubbles.Layout(bubble);
+            Assert.Equal(Visibility.Visible, Bubbles.Part(bubble, Bubble.Part.Normal).GetValue(FrameworkElement.VisibilityProperty));
+            Assert.Equal(Visibility.Collapsed, helper.IconThumb.GetValue(FrameworkElement.VisibilityProperty));
         }
 
         [Fact]

@@ -161,7 +161,7 @@ namespace System.Windows.Annotations.Component
 
         /// <summary>
         /// Builds the bubble in its default look: the default style and its visual tree, the parts
-        /// that SNBUIHelper finds and styles, the detach button when a desktop sticky-note program
+        /// that SNBUIHelper finds and styles, only the normal panel shown, the detach button when a desktop sticky-note program
         /// is there, the record button when a microphone is, and the inactive opacity.
         /// </summary>
         public StickyNoteBubble() : base()
@@ -169,6 +169,7 @@ namespace System.Windows.Annotations.Component
             SetValue(StyleProperty, SNBUIHelper.GetDefaultBubbleStyle());
             EnsureVisuals();
             _helper = new SNBUIHelper(this);
+            _helper.ExpandBubble(_expanded);
 
             SetValue(AttachedProperty, SNBCoordinator.IsCoordinatoreAvaliable());
             SetValue(IsAudioRecordEnabledProperty, SNBMediaRecorder.IsCaptureSupported);
