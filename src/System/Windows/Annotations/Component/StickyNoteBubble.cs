@@ -161,8 +161,9 @@ namespace System.Windows.Annotations.Component
 
         /// <summary>
         /// Builds the bubble in its default look: the default style and its visual tree, the parts
-        /// that SNBUIHelper finds and styles, only the normal panel shown, the detach button when a desktop sticky-note program
-        /// is there, the record button when a microphone is, and the inactive opacity.
+        /// that SNBUIHelper finds and styles, the normal panel shown without the icon, the detach
+        /// button when a desktop sticky-note program is there, the record button when a microphone
+        /// is, and the inactive opacity.
         /// </summary>
         public StickyNoteBubble() : base()
         {
