@@ -76,20 +76,24 @@ namespace MS.Internal.Annotations.Component
                     //Image background should always exist in stickynote
                     if (background != null)
                     {
-                        Bitmap backgroundBitmap = GetBitmapFromImageDataInternal(background, true);
-                        // The background is stretched to the rectangle from ptb0 to ptb1. For
-                        // example, ptb0 (0,0) and ptb1 (200,100) fills a 200x100 area whatever the
-                        // source size.
-                        g.DrawImage(backgroundBitmap, new RectangleF((float)ptb0.X, (float)ptb0.Y, (float)(ptb1.X - ptb0.X), (float)(ptb1.Y - ptb0.Y)));
+                        using (Bitmap backgroundBitmap = GetBitmapFromImageDataInternal(background, true))
+                        {
+                            // The background is stretched to the rectangle from ptb0 to ptb1. For
+                            // example, ptb0 (0,0) and ptb1 (200,100) fills a 200x100 area whatever the
+                            // source size.
+                            g.DrawImage(backgroundBitmap, new RectangleF((float)ptb0.X, (float)ptb0.Y, (float)(ptb1.X - ptb0.X), (float)(ptb1.Y - ptb0.Y)));
+                        }
                     }
                     //only foreground may be null, eg. when there is no ink in stickynote.
                     if (foreground != null)
                     {
-                        Bitmap foregroundBitmap = GetBitmapFromImageDataInternal(foreground, true);
-                        // The foreground is drawn after the background so that it sits on top. Its
-                        // transparency survives because the bitmap was made with keepTransparency
-                        // set to true.
-                        g.DrawImage(foregroundBitmap, new RectangleF((float)ptf0.X, (float)ptf0.Y, (float)(ptf1.X - ptf0.X), (float)(ptf1.Y - ptf0.Y)));
+                        using (Bitmap foregroundBitmap = GetBitmapFromImageDataInternal(foreground, true))
+                        {
+                            // The foreground is drawn after the background so that it sits on top. Its
+                            // transparency survives because the bitmap was made with keepTransparency
+                            // set to true.
+                            g.DrawImage(foregroundBitmap, new RectangleF((float)ptf0.X, (float)ptf0.Y, (float)(ptf1.X - ptf0.X), (float)(ptf1.Y - ptf0.Y)));
+                        }
                     }
                 }
                 finally
@@ -948,8 +952,7 @@ namespace MS.Internal.Annotations.Component
                     bitmap.UnlockBits(rawPixels);
                 }
 
-                // The caller owns the returned bitmap and must dispose it. CombineImages never
-                // disposes the bitmaps it gets from here.
+                // The caller owns the returned bitmap and must dispose it.
                 return bitmap;
             }
         }
