@@ -1232,6 +1232,7 @@ namespace MS.Internal.Annotations.Component
             playdatacondition = new Condition();
             playdatacondition.Property = StickyNoteBubble.HasValidAudioDataProperty;
             playdatacondition.Value = true;
+            playstatetrigger.Conditions.Add(playdatacondition);
 
             Condition hovercondition = new Condition();
             hovercondition.Property = FrameworkElement.IsMouseOverProperty;
