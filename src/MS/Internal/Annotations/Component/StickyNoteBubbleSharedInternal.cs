@@ -363,18 +363,19 @@ namespace MS.Internal.Annotations.Component
             // Assume there was no problem.
             bool fSuccess = true;
             _tempAudioFileName = null;
+            string filepath = null;
 
             try
             {
                 // GetTempFileName creates an empty file under a unique name; renaming it keeps
                 // that unique name while giving the playback layer an extension it can recognise
                 // as audio.
-                string filepath = System.IO.Path.GetTempFileName();
+                filepath = System.IO.Path.GetTempFileName();
 
                 _tempAudioFileName = System.IO.Path.ChangeExtension(filepath, ".wma");
 
                 // The file is moved rather than a second one created, so only one temporary file
-                // exists and Dispose or the failure path deletes exactly that file.
+                // exists and Dispose deletes exactly that file; the failure path deletes either name.
                 File.Move(filepath, _tempAudioFileName);
 
                 using (FileStream fileStream = new FileStream(_tempAudioFileName, System.IO.FileMode.Open,
@@ -417,11 +418,15 @@ namespace MS.Internal.Annotations.Component
                         _audioData = null;
                     }
 
-                    // The name is set before the file is moved, so a failure after that point
-                    // still removes the leftover temporary file before the exception is thrown.
+                    // Both names are set before the file is moved, so a failure at or after the
+                    // move still removes the leftover temporary file before the exception is thrown.
                     if (null != _tempAudioFileName && _tempAudioFileName.Length != 0)
                     {
                         File.Delete(_tempAudioFileName);
+                    }
+                    if (null != filepath)
+                    {
+                        File.Delete(filepath);
                     }
 
                     // Every failure while writing or loading the audio is reported to the caller
