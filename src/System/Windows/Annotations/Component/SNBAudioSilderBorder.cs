@@ -109,7 +109,7 @@ namespace System.Windows.Annotations.Component
                     new StartSegment(new Point(3,(height/2)-2),false),
                     new LineSegment(new Point(mercury-3+1,(height/2)-2),true),
                     new LineSegment(new Point(mercury-2+1,(height/2)-1),true),
-                    new LineSegment(new Point(mercury-2+1,(height/2)-1),true),
+                    new LineSegment(new Point(mercury-2+1,(height/2)+1),true),
                     new LineSegment(new Point(mercury-3+1,(height/2)+2),true),
                     new LineSegment(new Point(3,(height/2)+2),true),
                     new LineSegment(new Point(2,(height/2)+1),true),
