@@ -108,7 +108,7 @@ namespace MS.Internal.Annotations.Component
         internal static Style GetDefaultBubbleStyle()
         {
             // default color for sitcky note.
-            Color baseColor = SNBInternalHelper.ColorFromUINT(0xFFFBF7C8);
+            Color baseColor = SNBInternalHelper.ColorFromUINT(SNBConstants.c_defaultBgColor);
 
             // Set color for button.
             SNBInternalHelper.MapImageColors(ro_imagedata_icon_button_hover, baseColor);
@@ -209,8 +209,8 @@ namespace MS.Internal.Annotations.Component
             FrameworkElementFactory toolsMenuItem_tools = new FrameworkElementFactory(typeof(MenuItem));
             // The tools menu shows only a ">" header. Its items hang beneath it.
             toolsMenuItem_tools.SetValue(MenuItem.HeaderProperty, ">");
-            toolsMenuItem_tools.SetValue(Control.FontSizeProperty, new FontSize(10, FontSizeType.Absolute));
-            toolsMenuItem_tools.SetValue(Control.FontSizeProperty, new FontSize(10, FontSizeType.Absolute));
+            toolsMenuItem_tools.SetValue(Control.FontSizeProperty, new FontSize(SNBConstants.c_fontSizeOfMenuHeader, FontSizeType.Absolute));
+            toolsMenuItem_tools.SetValue(Control.FontSizeProperty, new FontSize(SNBConstants.c_fontSizeOfMenuHeader, FontSizeType.Absolute));
             toolsMenuItem_tools.SetValue(Control.ForegroundProperty, SNBConstants.c_menuHeaderForeground);
 
             #region Setup Tools Menu Items
@@ -248,8 +248,8 @@ namespace MS.Internal.Annotations.Component
 
             // Margin of 2 at top and bottom and 3 at the sides, shared by the divider and all
             // three toolbar buttons.
-            Thickness buttonMargin = new Thickness(new Length(2));
-            buttonMargin.Left = new Length(3); buttonMargin.Right = new Length(3);
+            Thickness buttonMargin = new Thickness(new Length(SNBConstants.c_defaultMarginOfButtons));
+            buttonMargin.Left = new Length(SNBConstants.c_lrMarginOfToobarButton); buttonMargin.Right = new Length(SNBConstants.c_lrMarginOfToobarButton);
             FrameworkElementFactory toolbarDivider = new FrameworkElementFactory(typeof(Border)); 
             toolbarDivider.SetValue(Border.BackgroundProperty, new ImageBrush(ro_imagedata_toolbar_divider));
             toolbarDivider.SetValue(FrameworkElement.MarginProperty, buttonMargin);
@@ -291,7 +291,7 @@ namespace MS.Internal.Annotations.Component
             FrameworkElementFactory closebuttonglue = new FrameworkElementFactory(typeof(Button));
             closebuttonglue.SetValue(StickyNoteBubble.PartProperty, StickyNoteBubble.Part.Close);
             // A fresh Thickness: 2 at the bottom and left, 5 at the top and right.
-            buttonMargin = new Thickness(new Length(2)); buttonMargin.Top = new Length(5); buttonMargin.Right = new Length(5);
+            buttonMargin = new Thickness(new Length(SNBConstants.c_defaultMarginOfButtons)); buttonMargin.Top = new Length(SNBConstants.c_trMarginOfCloseButton); buttonMargin.Right = new Length(SNBConstants.c_trMarginOfCloseButton);
             closebuttonglue.SetValue(FrameworkElement.MarginProperty, buttonMargin);
             closebuttonglue.SetValue(DockPanel.DockProperty, Dock.Right);
             closebuttonglue.SetValue(FrameworkElement.WidthProperty, (Length)ro_imagedata_close_button.Width);
@@ -378,7 +378,7 @@ namespace MS.Internal.Annotations.Component
 
             Style dockcontentstyle = new Style(typeof(ContentPresenter));
             FrameworkElementFactory scrollviewer = new FrameworkElementFactory(typeof(ScrollViewer), "DefaultBubbleScrollViewer");
-            scrollviewer.SetValue(FrameworkElement.MarginProperty, new Thickness(new Length(2), new Length(2), new Length(2), new Length(0)));
+            scrollviewer.SetValue(FrameworkElement.MarginProperty, new Thickness(new Length(SNBConstants.c_tlrPaddingOfScrollViewer), new Length(SNBConstants.c_tlrPaddingOfScrollViewer), new Length(SNBConstants.c_tlrPaddingOfScrollViewer), new Length(0)));
             scrollviewer.SetValue(DockPanel.DockProperty, Dock.Fill);
             scrollviewer.SetValue(ScrollViewer.ScrollerVisibilityYProperty, ScrollerVisibility.Auto);
             // The scroll viewer produced by the content style is tagged as the Content part.
@@ -446,8 +446,8 @@ namespace MS.Internal.Annotations.Component
 
             // The default expanded size. ExpandBubble falls back to this size by clearing local
             // Width and Height when no earlier size was cached.
-            style.SetValue(FrameworkElement.WidthProperty, (Length) 306);
-            style.SetValue(FrameworkElement.HeightProperty, (Length) 231);
+            style.SetValue(FrameworkElement.WidthProperty, (Length)SNBConstants.c_defaultBubbleWidth);
+            style.SetValue(FrameworkElement.HeightProperty, (Length)SNBConstants.c_defaultBubbleHeight);
             style.SetValue(Control.FontFamilyProperty, "Tahoma");
             style.SetValue(Control.FontSizeProperty, new FontSize(8, FontSizeType.Absolute));
             style.SetValue(Control.FontStyleProperty, FontStyles.Normal);
@@ -618,8 +618,8 @@ namespace MS.Internal.Annotations.Component
                     // same size and foreground as the default header.
                     foreach(MenuItem item in newMenu.Items)
                     {
-                        item.SetValue(Control.FontSizeProperty, new FontSize(10, FontSizeType.Absolute));
-                        item.SetValue(Control.FontSizeProperty, new FontSize(10, FontSizeType.Absolute));
+                        item.SetValue(Control.FontSizeProperty, new FontSize(SNBConstants.c_fontSizeOfMenuHeader, FontSizeType.Absolute));
+                        item.SetValue(Control.FontSizeProperty, new FontSize(SNBConstants.c_fontSizeOfMenuHeader, FontSizeType.Absolute));
                         item.SetValue(Control.ForegroundProperty, SNBConstants.c_menuHeaderForeground);
                     }
                     newMenu.SetValue(Border.BackgroundProperty, System.Windows.Media.Brushes.Transparent);
@@ -840,7 +840,7 @@ namespace MS.Internal.Annotations.Component
         {
             get 
             {
-                return (uint)190;
+                return SNBConstants.c_minimumBubbleWidth;
             }
         }
 
@@ -870,7 +870,7 @@ namespace MS.Internal.Annotations.Component
         {
             get
             {
-                return SNBInternalHelper.ColorFromUINT(0xFFFBF7C8);
+                return SNBInternalHelper.ColorFromUINT(SNBConstants.c_defaultBgColor);
             }
         }
         
@@ -1592,7 +1592,7 @@ namespace MS.Internal.Annotations.Component
         /// </summary>
         private void IdentifyStyles()
         {
-           Color defaultColor = (Color)SNBInternalHelper.ColorFromUINT(0xFFFBF7C8);
+           Color defaultColor = SNBInternalHelper.ColorFromUINT(SNBConstants.c_defaultBgColor);
 
             if (NormalPanel != null && NormalPanel.GetValue(FrameworkElement.StyleProperty) == null)
             {
@@ -1635,10 +1635,10 @@ namespace MS.Internal.Annotations.Component
             Style style = new Style(typeof(DockPanel));
 
             // Normal
-            NineGridBrush normalframe = new NineGridBrush(SNBInternalHelper.MapImageColors(ro_imagedata_FlatBubbleBody, color), 45, 17, 43, 17);
+            NineGridBrush normalframe = new NineGridBrush(SNBInternalHelper.MapImageColors(ro_imagedata_FlatBubbleBody, color), SNBConstants.c_ninegridLeftMargin, SNBConstants.c_ninegridRightMargin, SNBConstants.c_ninegridTopMargin, SNBConstants.c_ninegridBottomMargin);
             style.SetValue(Panel.BackgroundProperty, normalframe);
 
-            NineGridBrush attachedframe = new NineGridBrush(SNBInternalHelper.MapImageColors(ro_imagedata_BubbleBody, color), 45, 17, 43, 17);
+            NineGridBrush attachedframe = new NineGridBrush(SNBInternalHelper.MapImageColors(ro_imagedata_BubbleBody, color), SNBConstants.c_ninegridLeftMargin, SNBConstants.c_ninegridRightMargin, SNBConstants.c_ninegridTopMargin, SNBConstants.c_ninegridBottomMargin);
 
             PropertyTrigger personalizedTrigger = new PropertyTrigger();
 
@@ -1806,8 +1806,8 @@ namespace MS.Internal.Annotations.Component
         /// </summary>
         private void SetDefaultAudioPanelStyle(Color color)
         {
-            int buttonpanelstoretop = 1;
-            int buttonpanelstoreleft = 2;
+            int buttonpanelstoretop = SNBConstants.c_audioBigButtonTMargin;
+            int buttonpanelstoreleft = SNBConstants.c_audioBigButtonLMargin;
 
             ImageData audioPanelImgData = SNBInternalHelper.MapImageColors(ro_imagedata_AudioPanel, color);
             Style style = new Style(typeof(DockPanel));
@@ -1879,7 +1879,7 @@ namespace MS.Internal.Annotations.Component
             label.SetValue(DockPanel.DockProperty, Dock.Right);
             label.SetValue(FrameworkElement.MarginProperty, labelMargin);
             label.SetValue(FrameworkElement.HeightProperty, new Length(100, UnitType.Percent));
-            label.SetValue(FrameworkElement.WidthProperty, (Length)30);
+            label.SetValue(FrameworkElement.WidthProperty, (Length)SNBConstants.c_widhtAudioInfo);
             label.SetValue(Text.VerticalAlignmentProperty, VerticalAlignment.Center);
             label.SetValue(Text.HorizontalAlignmentProperty, HorizontalAlignment.Center);
 
@@ -1903,7 +1903,7 @@ namespace MS.Internal.Annotations.Component
             Style sliderEnableStyle = CreateDefaultAudioSliderStyle(color);
 
             Thickness sliderMargin = new Thickness();
-            sliderMargin.Left = new Length(10);
+            sliderMargin.Left = new Length(SNBConstants.c_audioSliderLMargin);
             // Centres the gutter on the panel image. Example: a 30 px panel and a 10 px gutter
             // give 5 + 10 = 15.
             sliderMargin.Top = new Length(MarginOfAudioPanel + ((double)buttonpanelheight - gutterHeight) / 2);

@@ -39,7 +39,7 @@ namespace MS.Internal.Annotations.Component
         {
             bool retVal = false;
             // Only version 1.1 is accepted; any other major or minor number is rejected.
-            if ((1 == majorVer) && (1 == minorVer))
+            if ((c_majorVersion30 == majorVer) && (c_minorVersion30 == minorVer))
             {
                 retVal = true;
             }
@@ -328,8 +328,8 @@ namespace MS.Internal.Annotations.Component
             /// </summary>
             internal SNBVersion()
             {
-                _majorVerion = 1;
-                _minorVersion = 1;
+                _majorVerion = c_majorVersion30;
+                _minorVersion = c_minorVersion30;
             }
 
             internal int Major

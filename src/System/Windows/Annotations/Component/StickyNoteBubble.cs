@@ -794,8 +794,8 @@ namespace System.Windows.Annotations.Component
                 Vector artTopLeft = new Vector();
                 if(_cachedImageSize.Width != 0 && _cachedImageSize.Height != 0)
                 {
-                    artTopLeft.X = 12;
-                    artTopLeft.Y = 12;
+                    artTopLeft.X = SNBConstants.c_ltrPaddingOfContentArea;
+                    artTopLeft.Y = SNBConstants.c_ltrPaddingOfContentArea;
                 }
 
                 // A zero-sized image gets no inset so it takes no visible space.
@@ -807,7 +807,7 @@ namespace System.Windows.Annotations.Component
             {
                 ArrangeChildHelper(_textbox, _cachedTextboxSize, arrangeSize);
                 Vector textBoxTopLeft = new Vector();
-                textBoxTopLeft.X = 12;
+                textBoxTopLeft.X = SNBConstants.c_ltrPaddingOfContentArea;
                 if (_cachedImageSize.Height != 0)
                 {
                     // Places the textbox below the image cell, the same image height plus 24 that
