@@ -305,8 +305,8 @@ namespace MS.Internal.Annotations.Component
 
             XmlDocument xmlDoc = new XmlDocument();
             XmlNamespaceManager nsmgr = new XmlNamespaceManager(xmlDoc.NameTable);
-            nsmgr.AddNamespace("sb", "http://schemas.microsoft.com/stickynotebubble");
-            nsmgr.AddNamespace("media", "http://schemas.microsoft.com/media");
+            nsmgr.AddNamespace(SNBConstants.c_schemaPrefix, SNBConstants.c_schemaNamespaceUri);
+            nsmgr.AddNamespace(SNBConstants.c_mediaPrefix, SNBConstants.c_mediaNamespaceUri);
 
             IList cargos = annotation.Cargos;
             // Existing cargos are cleared first, so saving replaces the whole content instead of
@@ -321,8 +321,8 @@ namespace MS.Internal.Annotations.Component
 
             if (data.Data.Ink != null && data.Data.Ink.Length > 0)
             {
-                tempNode = xmlDoc.CreateElement("Ink", "http://schemas.microsoft.com/media");
-                nodeValue = tempNode.AppendChild(xmlDoc.CreateElement("binary", "http://schemas.microsoft.com/media"));
+                tempNode = xmlDoc.CreateElement(SNBConstants.c_inkElementName, SNBConstants.c_mediaNamespaceUri);
+                nodeValue = tempNode.AppendChild(xmlDoc.CreateElement(SNBConstants.c_binaryElementName, SNBConstants.c_mediaNamespaceUri));
                 nodeValue.InnerText = data.Data.Ink;
 
                 AddCargo(store, xmlDoc, cargos, tempNode);
@@ -332,8 +332,8 @@ namespace MS.Internal.Annotations.Component
             // so it must be well-formed XML.
             if (data.Data.Text != null && data.Data.Text.Xaml.Length > 0)
             {
-                tempNode = xmlDoc.CreateElement("Text", "http://schemas.microsoft.com/media");
-                nodeValue = tempNode.AppendChild(xmlDoc.CreateElement("RichTextBoxXAML", "http://schemas.microsoft.com/media"));
+                tempNode = xmlDoc.CreateElement(SNBConstants.c_textElementName, SNBConstants.c_mediaNamespaceUri);
+                nodeValue = tempNode.AppendChild(xmlDoc.CreateElement(SNBConstants.c_xamlElementName, SNBConstants.c_mediaNamespaceUri));
                 nodeValue.InnerXml = data.Data.Text.Xaml;
 
                 AddCargo(store, xmlDoc, cargos, tempNode);
@@ -341,8 +341,8 @@ namespace MS.Internal.Annotations.Component
 
             if (data.Data.Audio != null && data.Data.Audio.Length > 0)
             {
-                tempNode = xmlDoc.CreateElement("Audio", "http://schemas.microsoft.com/media");
-                nodeValue = tempNode.AppendChild(xmlDoc.CreateElement("binary", "http://schemas.microsoft.com/media"));
+                tempNode = xmlDoc.CreateElement(SNBConstants.c_audioElementName, SNBConstants.c_mediaNamespaceUri);
+                nodeValue = tempNode.AppendChild(xmlDoc.CreateElement(SNBConstants.c_binaryElementName, SNBConstants.c_mediaNamespaceUri));
                 nodeValue.InnerText = ConvertStreamToBase64String(data.Data.Audio);
 
                 AddCargo(store, xmlDoc, cargos, tempNode);
@@ -351,8 +351,8 @@ namespace MS.Internal.Annotations.Component
             // The thumbnail is written as JPEG, and the reader ignores it on load.
             if (data.MetaData.Thumbnail != null)
             {
-                tempNode = xmlDoc.CreateElement("Thumbnail", "http://schemas.microsoft.com/media");
-                nodeValue = tempNode.AppendChild(xmlDoc.CreateElement("binary", "http://schemas.microsoft.com/media"));
+                tempNode = xmlDoc.CreateElement(SNBConstants.c_thumbnailElementName, SNBConstants.c_mediaNamespaceUri);
+                nodeValue = tempNode.AppendChild(xmlDoc.CreateElement(SNBConstants.c_binaryElementName, SNBConstants.c_mediaNamespaceUri));
                 nodeValue.InnerText = ConvertImageDataToBase64String(data.MetaData.Thumbnail, new ImageEncoderJpeg());
                 
                 AddCargo(store, xmlDoc, cargos, tempNode);
@@ -396,8 +396,8 @@ namespace MS.Internal.Annotations.Component
 
             XmlDocument xmlDoc = new XmlDocument();
             XmlNamespaceManager nsmgr = new XmlNamespaceManager(xmlDoc.NameTable);
-            nsmgr.AddNamespace("sb", "http://schemas.microsoft.com/stickynotebubble");
-            nsmgr.AddNamespace("media", "http://schemas.microsoft.com/media");
+            nsmgr.AddNamespace(SNBConstants.c_schemaPrefix, SNBConstants.c_schemaNamespaceUri);
+            nsmgr.AddNamespace(SNBConstants.c_mediaPrefix, SNBConstants.c_mediaNamespaceUri);
             // The version check runs before any content is read. Data without a supported MetaData
             // version is rejected before it can fill the object.
             bool newDataFormat = GetDataVersion(annotation, nsmgr, data);
@@ -503,9 +503,9 @@ namespace MS.Internal.Annotations.Component
         {
             // MetaData is appended as the document's root element. The document is created fresh
             // for each save, so this happens only once per document.
-            XmlNode nodeRoot = xmlDoc.AppendChild(xmlDoc.CreateElement("MetaData", "http://schemas.microsoft.com/stickynotebubble"));
-            ((XmlElement)nodeRoot).SetAttribute("MajorVer", data.Version.Major.ToString(CultureInfo.InvariantCulture));
-            ((XmlElement)nodeRoot).SetAttribute("MinorVer", data.Version.Minor.ToString(CultureInfo.InvariantCulture));
+            XmlNode nodeRoot = xmlDoc.AppendChild(xmlDoc.CreateElement(SNBConstants.c_metaDataElementName, SNBConstants.c_schemaNamespaceUri));
+            ((XmlElement)nodeRoot).SetAttribute(SNBConstants.c_majorVerAttributeName, data.Version.Major.ToString(CultureInfo.InvariantCulture));
+            ((XmlElement)nodeRoot).SetAttribute(SNBConstants.c_minorVerAttributeName, data.Version.Minor.ToString(CultureInfo.InvariantCulture));
             
             XmlNode tempNode, structPoint;
             
@@ -513,42 +513,42 @@ namespace MS.Internal.Annotations.Component
             // unwraps it.
             if(data.MetaData.CreationTimeUtc != null)
             {
-                tempNode = nodeRoot.AppendChild(xmlDoc.CreateElement("CreateTime", "http://schemas.microsoft.com/stickynotebubble"));
+                tempNode = nodeRoot.AppendChild(xmlDoc.CreateElement(SNBConstants.c_createTimeElementName, SNBConstants.c_schemaNamespaceUri));
                 tempNode.InnerText = XmlConvert.ToString((DateTime)data.MetaData.CreationTimeUtc);
             }
 
             if (data.MetaData.Position != null)
             {
-                structPoint  = nodeRoot.AppendChild(xmlDoc.CreateElement("Position", "http://schemas.microsoft.com/stickynotebubble"));
+                structPoint  = nodeRoot.AppendChild(xmlDoc.CreateElement(SNBConstants.c_positionElementName, SNBConstants.c_schemaNamespaceUri));
                 // Top is written before Left, holding Y and X respectively. The reader rebuilds
                 // the point as (Left, Top).
                 Point p = (Point)data.MetaData.Position;
-                tempNode = structPoint.AppendChild(xmlDoc.CreateElement("Top", "http://schemas.microsoft.com/stickynotebubble"));
+                tempNode = structPoint.AppendChild(xmlDoc.CreateElement(SNBConstants.c_topElementName, SNBConstants.c_schemaNamespaceUri));
                 tempNode.InnerText = p.Y.ToString(CultureInfo.InvariantCulture);
-                tempNode = structPoint.AppendChild(xmlDoc.CreateElement("Left", "http://schemas.microsoft.com/stickynotebubble"));
+                tempNode = structPoint.AppendChild(xmlDoc.CreateElement(SNBConstants.c_leftElementName, SNBConstants.c_schemaNamespaceUri));
                 tempNode.InnerText = p.X.ToString(CultureInfo.InvariantCulture);
             }
             
             if (data.MetaData.Size != null)
             {
-                structPoint = nodeRoot.AppendChild(xmlDoc.CreateElement("Size", "http://schemas.microsoft.com/stickynotebubble"));
+                structPoint = nodeRoot.AppendChild(xmlDoc.CreateElement(SNBConstants.c_sizeElementName, SNBConstants.c_schemaNamespaceUri));
                 Size s = (Size)data.MetaData.Size;
-                tempNode = structPoint.AppendChild(xmlDoc.CreateElement("Width", "http://schemas.microsoft.com/stickynotebubble"));
+                tempNode = structPoint.AppendChild(xmlDoc.CreateElement(SNBConstants.c_widthElementName, SNBConstants.c_schemaNamespaceUri));
                 tempNode.InnerText = s.Width.ToString(CultureInfo.InvariantCulture);
-                tempNode = structPoint.AppendChild(xmlDoc.CreateElement("Height", "http://schemas.microsoft.com/stickynotebubble"));
+                tempNode = structPoint.AppendChild(xmlDoc.CreateElement(SNBConstants.c_heightElementName, SNBConstants.c_schemaNamespaceUri));
                 tempNode.InnerText = s.Height.ToString(CultureInfo.InvariantCulture);
             }
             
             if (data.MetaData.Caption != null && data.MetaData.Caption.Length > 0)
             {
-                tempNode = nodeRoot.AppendChild(xmlDoc.CreateElement("Caption", "http://schemas.microsoft.com/stickynotebubble"));
+                tempNode = nodeRoot.AppendChild(xmlDoc.CreateElement(SNBConstants.c_captionElementName, SNBConstants.c_schemaNamespaceUri));
                 tempNode.InnerText = data.MetaData.Caption;
             }
             
-            tempNode = nodeRoot.AppendChild(xmlDoc.CreateElement("Iconized", "http://schemas.microsoft.com/stickynotebubble"));
+            tempNode = nodeRoot.AppendChild(xmlDoc.CreateElement(SNBConstants.c_iconedElementName, SNBConstants.c_schemaNamespaceUri));
             tempNode.InnerText = data.MetaData.Iconized.ToString(CultureInfo.InvariantCulture);
 
-            tempNode = nodeRoot.AppendChild(xmlDoc.CreateElement("Color", "http://schemas.microsoft.com/stickynotebubble"));
+            tempNode = nodeRoot.AppendChild(xmlDoc.CreateElement(SNBConstants.c_colorElementName, SNBConstants.c_schemaNamespaceUri));
             ColorConverter conv = new ColorConverter();
             // The colour goes through ColorConverter with the invariant culture, so that
             // ConvertFrom in GetMetaDataContent reads the same text back.
@@ -561,21 +561,21 @@ namespace MS.Internal.Annotations.Component
 
         private static XmlNode CreateSnippetContent(SNBData data, XmlDocument xmlDoc)
         {
-            XmlNode fieldRoot = xmlDoc.CreateElement("Snippet", "http://schemas.microsoft.com/media");
+            XmlNode fieldRoot = xmlDoc.CreateElement(SNBConstants.c_snippetElementName, SNBConstants.c_mediaNamespaceUri);
             XmlNode tempNode;
             if (data.Data.Snippet.Image != null)
             {
-                tempNode = fieldRoot.AppendChild(xmlDoc.CreateElement("Image", "http://schemas.microsoft.com/media"));
+                tempNode = fieldRoot.AppendChild(xmlDoc.CreateElement(SNBConstants.c_imageElementName, SNBConstants.c_mediaNamespaceUri));
                 tempNode.InnerText = ConvertImageDataToBase64String(data.Data.Snippet.Image, new ImageEncoderPng());
             }
             if (data.Data.Snippet.ContextInfo != null && data.Data.Snippet.ContextInfo.Length > 0)
             {
-                tempNode = fieldRoot.AppendChild(xmlDoc.CreateElement("Context", "http://schemas.microsoft.com/media"));
+                tempNode = fieldRoot.AppendChild(xmlDoc.CreateElement(SNBConstants.c_contextElementName, SNBConstants.c_mediaNamespaceUri));
                 tempNode.InnerText = data.Data.Snippet.ContextInfo;
             }
             if (data.Data.Snippet.ContextUri != null && data.Data.Snippet.ContextUri.Length > 0)
             {
-                tempNode = fieldRoot.AppendChild(xmlDoc.CreateElement("ContextUri", "http://schemas.microsoft.com/media"));
+                tempNode = fieldRoot.AppendChild(xmlDoc.CreateElement(SNBConstants.c_contextUriElementName, SNBConstants.c_mediaNamespaceUri));
                 tempNode.InnerText = data.Data.Snippet.ContextUri;
             }
 
@@ -615,11 +615,11 @@ namespace MS.Internal.Annotations.Component
                     XmlNode node = res.Contents[0] as XmlNode; // converted by app caller
                     
                     if (node is XmlElement &&
-                        node.Name == "MetaData")
+                        node.Name == SNBConstants.c_metaDataElementName)
                     {
                         XmlElement element = node as XmlElement;
-                        if (!element.HasAttribute("MajorVer") ||
-                            !element.HasAttribute("MinorVer"))
+                        if (!element.HasAttribute(SNBConstants.c_majorVerAttributeName) ||
+                            !element.HasAttribute(SNBConstants.c_minorVerAttributeName))
                         {
                             // The search stops at the first MetaData element, even if it is
                             // invalid. Any later MetaData is never looked at.
@@ -627,11 +627,11 @@ namespace MS.Internal.Annotations.Component
                         }
 
                         // Verify file version (one file per app per version)
-                        int major = Convert.ToInt32(element.GetAttribute("MajorVer"), CultureInfo.InvariantCulture);
+                        int major = Convert.ToInt32(element.GetAttribute(SNBConstants.c_majorVerAttributeName), CultureInfo.InvariantCulture);
                         // The version attributes are parsed with the invariant culture.
                         // Non-numeric text throws FormatException, which
                         // GetSNBDataFromMemoryStream does not catch.
-                        int minor = Convert.ToInt32(element.GetAttribute("MinorVer"), CultureInfo.InvariantCulture);
+                        int minor = Convert.ToInt32(element.GetAttribute(SNBConstants.c_minorVerAttributeName), CultureInfo.InvariantCulture);
                         isSupportedVersion = SNBData.IsVersionSupported(major,minor);
 
                         if (!isSupportedVersion)
@@ -665,25 +665,25 @@ namespace MS.Internal.Annotations.Component
                     XmlNode node = res.Contents[j] as XmlNode; // converted by app caller
                     if (node != null)
                     {
-                        if (node.NamespaceURI == "http://schemas.microsoft.com/stickynotebubble")
+                        if (node.NamespaceURI == SNBConstants.c_schemaNamespaceUri)
                         {
                             switch (node.Name)
                             {
-                                case "MetaData":
+                                case SNBConstants.c_metaDataElementName:
                                     GetMetaDataContent(node, nsmgr, data);
                                     break;
                                 default:
                                     break;
                             }
                         }
-                        else if (node.NamespaceURI == "http://schemas.microsoft.com/media")
+                        else if (node.NamespaceURI == SNBConstants.c_mediaNamespaceUri)
                         {
                             switch (node.Name)
                             {
-                                case "Thumbnail":
+                                case SNBConstants.c_thumbnailElementName:
                                     // early out - we compute this so ignore if anybody sets it
                                     break;
-                                case "Text":
+                                case SNBConstants.c_textElementName:
                                     XmlNode textNode = node.SelectSingleNode("media:RichTextBoxXAML", nsmgr);
                                     if (textNode == null) // root is empty for this cargo
                                     {
@@ -693,7 +693,7 @@ namespace MS.Internal.Annotations.Component
                                     // stores the Xaml as markup rather than escaped text.
                                     data.Data.Text.Xaml = textNode.InnerXml;
                                     break;
-                                case "Ink":
+                                case SNBConstants.c_inkElementName:
                                     XmlNode inkNode = node.SelectSingleNode("media:binary", nsmgr);
                                     if (inkNode == null) // root is empty for this cargo
                                     {
@@ -701,7 +701,7 @@ namespace MS.Internal.Annotations.Component
                                     }
                                     data.Data.Ink = inkNode.InnerText;
                                     break;
-                                case "Audio":
+                                case SNBConstants.c_audioElementName:
                                     XmlNode audioNode = node.SelectSingleNode("media:binary", nsmgr);
                                     if (audioNode == null) // root is empty for this cargo
                                     {
@@ -712,7 +712,7 @@ namespace MS.Internal.Annotations.Component
                                     data.Data.Audio = ConvertStreamFromBase64String(audioNode.InnerText);
                                     break;
 
-                                case "Snippet":
+                                case SNBConstants.c_snippetElementName:
                                     XmlNode image = node.SelectSingleNode("media:Image", nsmgr);
                                     if (image != null)
                                     {

@@ -165,7 +165,7 @@ namespace MS.Internal.Annotations.Component
             // property is true.
             detachBtnStyle.SetValue(FrameworkElement.VisibilityProperty, Visibility.Collapsed);
 
-            detachBtnStyle.SetValue(Button.ToolTipProperty, SNBInternalHelper.GetLocString("TTDetachButton"));
+            detachBtnStyle.SetValue(Button.ToolTipProperty, SNBInternalHelper.GetLocString(SNBConstants.c_idTTDetach));
             Thickness marginval = new Thickness();
             // The 45 right margin applies only in the hidden state. When attached, the trigger
             // replaces it with 0.
@@ -208,7 +208,7 @@ namespace MS.Internal.Annotations.Component
 
             FrameworkElementFactory toolsMenuItem_tools = new FrameworkElementFactory(typeof(MenuItem));
             // The tools menu shows only a ">" header. Its items hang beneath it.
-            toolsMenuItem_tools.SetValue(MenuItem.HeaderProperty, ">");
+            toolsMenuItem_tools.SetValue(MenuItem.HeaderProperty, SNBConstants.c_menuName);
             toolsMenuItem_tools.SetValue(Control.FontSizeProperty, new FontSize(SNBConstants.c_fontSizeOfMenuHeader, FontSizeType.Absolute));
             toolsMenuItem_tools.SetValue(Control.FontSizeProperty, new FontSize(SNBConstants.c_fontSizeOfMenuHeader, FontSizeType.Absolute));
             toolsMenuItem_tools.SetValue(Control.ForegroundProperty, SNBConstants.c_menuHeaderForeground);
@@ -306,7 +306,7 @@ namespace MS.Internal.Annotations.Component
             closebuttonglue.SetValue(FrameworkElement.StyleProperty, closebtnstyle);
             // A zero border, so only the close image shows.
             closebuttonglue.SetValue(Border.BorderThicknessProperty, new Thickness(new Length(0)));
-            closebuttonglue.SetValue(Button.ToolTipProperty, SNBInternalHelper.GetLocString("TTCloseButton"));
+            closebuttonglue.SetValue(Button.ToolTipProperty, SNBInternalHelper.GetLocString(SNBConstants.c_idTTClose));
 
             topPanel.AppendChild(closebuttonglue);
 
@@ -351,7 +351,7 @@ namespace MS.Internal.Annotations.Component
             // The hyperlink fills the rest of the bottom strip, left of the resize grip. The
             // "_blank" target asks for a new window.
             FrameworkElementFactory urlHyperlink = new FrameworkElementFactory(typeof(HyperLink), "UrlHyperLink");
-            urlHyperlink.SetValue(FrameworkElement.IDProperty, "BubbleURLLink");
+            urlHyperlink.SetValue(FrameworkElement.IDProperty, SNBConstants.c_idHyperLink);
             urlHyperlink.SetValue(DockPanel.DockProperty, Dock.Fill);
             urlHyperlink.SetValue(HyperLink.TargetProperty, "_blank");
             bottomPanel.AppendChild(urlHyperlink);
@@ -377,7 +377,7 @@ namespace MS.Internal.Annotations.Component
             content.AliasProperty(ContentPresenter.ContentStyleSelectorProperty, ContentControl.ContentStyleSelectorProperty);
 
             Style dockcontentstyle = new Style(typeof(ContentPresenter));
-            FrameworkElementFactory scrollviewer = new FrameworkElementFactory(typeof(ScrollViewer), "DefaultBubbleScrollViewer");
+            FrameworkElementFactory scrollviewer = new FrameworkElementFactory(typeof(ScrollViewer), SNBConstants.c_styleidDefaultContentArea);
             scrollviewer.SetValue(FrameworkElement.MarginProperty, new Thickness(new Length(SNBConstants.c_tlrPaddingOfScrollViewer), new Length(SNBConstants.c_tlrPaddingOfScrollViewer), new Length(SNBConstants.c_tlrPaddingOfScrollViewer), new Length(0)));
             scrollviewer.SetValue(DockPanel.DockProperty, Dock.Fill);
             scrollviewer.SetValue(ScrollViewer.ScrollerVisibilityYProperty, ScrollerVisibility.Auto);
@@ -1277,7 +1277,7 @@ namespace MS.Internal.Annotations.Component
 
             playstatetrigger.SetValue(Button.BackgroundProperty, new ImageBrush(pauseImageN));
             playstatetrigger.SetValue(FrameworkElement.IsEnabledProperty, true);
-            playstatetrigger.SetValue(Button.ToolTipProperty, SNBInternalHelper.GetLocString("TTPauseButton"));
+            playstatetrigger.SetValue(Button.ToolTipProperty, SNBInternalHelper.GetLocString(SNBConstants.c_idTTPause));
             _btnstyle.VisualTriggers.Add(playstatetrigger);
 
             playstatetrigger = new MultiPropertyTrigger();
@@ -1307,7 +1307,7 @@ namespace MS.Internal.Annotations.Component
 
             _btnstyle.SetValue(Button.BackgroundProperty, new ImageBrush(btnInactivePlayImage));
             _btnstyle.SetValue(FrameworkElement.IsEnabledProperty, false);
-            _btnstyle.SetValue(Button.ToolTipProperty, SNBInternalHelper.GetLocString("TTPlayButton"));
+            _btnstyle.SetValue(Button.ToolTipProperty, SNBInternalHelper.GetLocString(SNBConstants.c_idTTPlay));
             
             _btnstyle.VisualTree = abbutton;
             return _btnstyle;
@@ -1402,7 +1402,7 @@ namespace MS.Internal.Annotations.Component
 
             recordstatetrigger.SetValue(Button.BackgroundProperty, new ImageBrush(stopImageN));
             recordstatetrigger.SetValue(FrameworkElement.IsEnabledProperty, true);
-            recordstatetrigger.SetValue(Button.ToolTipProperty, SNBInternalHelper.GetLocString("TTStopButton"));
+            recordstatetrigger.SetValue(Button.ToolTipProperty, SNBInternalHelper.GetLocString(SNBConstants.c_idTTStop));
             _btnstyle.VisualTriggers.Add(recordstatetrigger);
 
             recordstatetrigger = new MultiPropertyTrigger();
@@ -1429,7 +1429,7 @@ namespace MS.Internal.Annotations.Component
 
             recordstatetrigger.SetValue(Button.BackgroundProperty, new ImageBrush(stopImageN));
             recordstatetrigger.SetValue(FrameworkElement.IsEnabledProperty, true);
-            recordstatetrigger.SetValue(Button.ToolTipProperty, SNBInternalHelper.GetLocString("TTStopButton"));
+            recordstatetrigger.SetValue(Button.ToolTipProperty, SNBInternalHelper.GetLocString(SNBConstants.c_idTTStop));
             _btnstyle.VisualTriggers.Add(recordstatetrigger);
             // hover
             recordstatetrigger = new MultiPropertyTrigger();
@@ -1456,7 +1456,7 @@ namespace MS.Internal.Annotations.Component
 
             recordstatetrigger.SetValue(Button.BackgroundProperty, new ImageBrush(stopImageN));
             recordstatetrigger.SetValue(FrameworkElement.IsEnabledProperty, true);
-            recordstatetrigger.SetValue(Button.ToolTipProperty, SNBInternalHelper.GetLocString("TTStopButton"));
+            recordstatetrigger.SetValue(Button.ToolTipProperty, SNBInternalHelper.GetLocString(SNBConstants.c_idTTStop));
             _btnstyle.VisualTriggers.Add(recordstatetrigger);
             //hover
             recordstatetrigger = new MultiPropertyTrigger();
@@ -1476,7 +1476,7 @@ namespace MS.Internal.Annotations.Component
 
             _btnstyle.SetValue(Button.BackgroundProperty, new ImageBrush(btnInactiveRecImage));
             _btnstyle.SetValue(FrameworkElement.IsEnabledProperty, false);
-            _btnstyle.SetValue(Button.ToolTipProperty, SNBInternalHelper.GetLocString("TTRecordButton"));
+            _btnstyle.SetValue(Button.ToolTipProperty, SNBInternalHelper.GetLocString(SNBConstants.c_idTTRecord));
 
             _btnstyle.VisualTree = abbutton;
             return _btnstyle;
@@ -1691,21 +1691,21 @@ namespace MS.Internal.Annotations.Component
                     iconImageNo =  SNBInternalHelper.MapImageColors(ro_imagedata_delete_btn, color);
                     iconButtonIDataH = SNBInternalHelper.CombineImages(icon_buttonWidth, icon_buttonHeight, iconButtonHIData, ro_imagedata_delete_btn_hover);
                     iconButtonIDataP = SNBInternalHelper.CombineImages(icon_buttonWidth, icon_buttonHeight, iconButtonPressedIData, ro_imagedata_delete_btn_down);
-                    detailedTooptip = SNBInternalHelper.GetLocString("TTClearButton");
+                    detailedTooptip = SNBInternalHelper.GetLocString(SNBConstants.c_idTTClear);
                     break;
                 
                 case StickyNoteBubble.Part.ToggleAudioUI: 
                     iconImageNo =  SNBInternalHelper.MapImageColors(ro_imagedata_audio_btn, color);
                     iconButtonIDataH = SNBInternalHelper.CombineImages(icon_buttonWidth, icon_buttonHeight, iconButtonHIData, ro_imagedata_audio_btn_hover);
                     iconButtonIDataP = SNBInternalHelper.CombineImages(icon_buttonWidth, icon_buttonHeight, iconButtonPressedIData, ro_imagedata_audio_btn_down);
-                    detailedTooptip = SNBInternalHelper.GetLocString("TTToggleAudioButton");
+                    detailedTooptip = SNBInternalHelper.GetLocString(SNBConstants.c_idTTToggleAudio);
                     break;
 
                 case StickyNoteBubble.Part.ToggleInput:
                     iconImageNo = SNBInternalHelper.MapImageColors(ro_imagedata_penkb_btn, color);
                     iconButtonIDataH = SNBInternalHelper.CombineImages(icon_buttonWidth, icon_buttonHeight, iconButtonHIData, ro_imagedata_penkb_btn_hover);
                     iconButtonIDataP = SNBInternalHelper.CombineImages(icon_buttonWidth, icon_buttonHeight, iconButtonPressedIData, ro_imagedata_penkb_btn_down);
-                    detailedTooptip = SNBInternalHelper.GetLocString("TTToggleInput_Ink");
+                    detailedTooptip = SNBInternalHelper.GetLocString(SNBConstants.c_idTTToggleInk);
                     break;
                 
                 default: 
@@ -1757,7 +1757,7 @@ namespace MS.Internal.Annotations.Component
                 iconImageNo = SNBInternalHelper.MapImageColors(ro_imagedata_penkb_btn_checked, color);
                 iconButtonIDataH = SNBInternalHelper.CombineImages(icon_buttonWidth, icon_buttonHeight, iconButtonHIData, ro_imagedata_penkb_btn_checked_hover);
                 iconButtonIDataP = SNBInternalHelper.CombineImages(icon_buttonWidth, icon_buttonHeight, iconButtonPressedIData, ro_imagedata_penkb_btn_checked_down);
-                detailedTooptip = SNBInternalHelper.GetLocString("TTToggleInput_Text");
+                detailedTooptip = SNBInternalHelper.GetLocString(SNBConstants.c_idTTToggleText);
 
                 propertytrigger = new PropertyTrigger();
                 propertytrigger.Property = StickyNoteBubble.InputModeProperty;
