@@ -128,7 +128,7 @@ namespace MS.Internal.Annotations.Component
             {
                 // The GDI+ bitmap is disposed whether or not the copy succeeded. imageData must
                 // therefore hold its own pixels by this point.
-                if (finalBitmap != null) ((IDisposable)finalBitmap).Dispose();
+                if (finalBitmap != null) finalBitmap.Dispose();
             }
 
             return imageData;
@@ -202,11 +202,11 @@ namespace MS.Internal.Annotations.Component
             byte[] rawPixels;
             using (srcImage.UIContext.Access())
             {
-                width = (int)srcImage.PixelWidth;
-                height = (int)srcImage.PixelHeight;
+                width = srcImage.PixelWidth;
+                height = srcImage.PixelHeight;
                 // The stride assumes rows with no padding: width times bytes per pixel. The loop
                 // below also assumes 4 bytes per pixel.
-                stride = (int)srcImage.PixelWidth * ((int)srcImage.Format.BitsPerPixel) / 8;
+                stride = srcImage.PixelWidth * srcImage.Format.BitsPerPixel / 8;
 
                 dpiX = srcImage.DpiX;
                 dpiY = srcImage.DpiY;
@@ -252,7 +252,6 @@ namespace MS.Internal.Annotations.Component
             // The stride is hard-coded as width*4, which matches the 4-byte-per-pixel indexing
             // used in the loop.
             retImage = new ImageData(width, height, dpiX, dpiY, format, new ImagePalette(), rawPixels, width*4, new IntegerRect(0, 0, width, height), new ImageSizeOptions(true, width, height));
-            rawPixels = null;
             return retImage;
         }
 
@@ -878,7 +877,7 @@ namespace MS.Internal.Annotations.Component
                 {
                     imageEncoder.Add(imageData);
                     imageEncoder.Save(memoryStream); //save to memory stream
-                    if (memoryStream != null) ((Stream)memoryStream).Close();
+                    memoryStream.Close();
                     // ToArray is still readable after Close on a MemoryStream, and returns only the
                     // image's bytes, not the unused end of the internal buffer.
                     output = Convert.ToBase64String(memoryStream.ToArray());
@@ -925,8 +924,8 @@ namespace MS.Internal.Annotations.Component
 
             using (imageData.UIContext.Access())
             {
-                int width = (int)imageData.PixelWidth;
-                int height = (int)imageData.PixelHeight;
+                int width = imageData.PixelWidth;
+                int height = imageData.PixelHeight;
 
             
                 //

@@ -50,7 +50,7 @@ namespace MS.Internal.Annotations.Component
             // Set tab navigation to be contained (to simulate a toolbar control)
             _bubbleroot.SetValue(KeyboardNavigation.TabNavigationProperty, KeyNavigationMode.Contained);
 
-            if (TextControl != null && TextControl != null)
+            if (TextControl != null)
                 SetControlTabIndex(TextControl , tabIndex++);
 
             if (DetachButton != null)
@@ -113,10 +113,6 @@ namespace MS.Internal.Annotations.Component
             // Set color for button.
             SNBInternalHelper.MapImageColors(ro_imagedata_icon_button_hover, baseColor);
             SNBInternalHelper.MapImageColors(ro_imagedata_icon_button_down, baseColor);
-
-            // These two locals are not read anywhere later in this method.
-            int icon_buttonWidth = ro_imagedata_icon_button_hover.PixelWidth;
-            int icon_buttonHeight = ro_imagedata_icon_button_hover.PixelHeight;
 
             // Create a style for window chrome, note: don't change the name of the elements
             #region Nromal Window Layout Defintion
@@ -209,7 +205,6 @@ namespace MS.Internal.Annotations.Component
             FrameworkElementFactory toolsMenuItem_tools = new FrameworkElementFactory(typeof(MenuItem));
             // The tools menu shows only a ">" header. Its items hang beneath it.
             toolsMenuItem_tools.SetValue(MenuItem.HeaderProperty, SNBConstants.c_menuName);
-            toolsMenuItem_tools.SetValue(Control.FontSizeProperty, new FontSize(SNBConstants.c_fontSizeOfMenuHeader, FontSizeType.Absolute));
             toolsMenuItem_tools.SetValue(Control.FontSizeProperty, new FontSize(SNBConstants.c_fontSizeOfMenuHeader, FontSizeType.Absolute));
             toolsMenuItem_tools.SetValue(Control.ForegroundProperty, SNBConstants.c_menuHeaderForeground);
 
@@ -531,10 +526,10 @@ namespace MS.Internal.Annotations.Component
                 Size finalsize = FrameworkElement.MeasureChildHelper(ContentArea, infinitSize, infinitSize);
 
                 if (finalsize.Width < DefaultMinBubbleWidth)
-                    finalsize.Width = (Double)DefaultMinBubbleWidth;
+                    finalsize.Width = DefaultMinBubbleWidth;
 
                 if (finalsize.Height < DefaultMinBubbleHeight)
-                    finalsize.Height = (Double)DefaultMinBubbleHeight;
+                    finalsize.Height = DefaultMinBubbleHeight;
 
                 int width = (int)finalsize.Width;
                 int height = (int)finalsize.Height;
@@ -563,9 +558,7 @@ namespace MS.Internal.Annotations.Component
                 // Either image may be null. A null background happens when the panel has no
                 // NineGridBrush. A null content image happens off the dispatcher thread or when
                 // rendering fails.
-                ImageData padingimage = SNBInternalHelper.CombineImages(width, height, backgroundimage, contentimage);
-                
-                result = padingimage;
+                result = SNBInternalHelper.CombineImages(width, height, backgroundimage, contentimage);
             }
 
             return result;
@@ -610,15 +603,14 @@ namespace MS.Internal.Annotations.Component
                 {
                     // The slot is cleared first so the old menu is detached before the new one is
                     // put at the same index.
-                    int index = ((IVisual)parentMenu).Children.IndexOf((Visual)oldMenu);
+                    int index = ((IVisual)parentMenu).Children.IndexOf(oldMenu);
 
-                    ((IVisual)parentMenu).Children[index] = (Visual)null;
+                    ((IVisual)parentMenu).Children[index] = null;
                     ((IVisual)parentMenu).Children[index] = newMenu;
                     // Every item must be a MenuItem, or the loop cast throws. The items get the
                     // same size and foreground as the default header.
                     foreach(MenuItem item in newMenu.Items)
                     {
-                        item.SetValue(Control.FontSizeProperty, new FontSize(SNBConstants.c_fontSizeOfMenuHeader, FontSizeType.Absolute));
                         item.SetValue(Control.FontSizeProperty, new FontSize(SNBConstants.c_fontSizeOfMenuHeader, FontSizeType.Absolute));
                         item.SetValue(Control.ForegroundProperty, SNBConstants.c_menuHeaderForeground);
                     }
@@ -814,7 +806,7 @@ namespace MS.Internal.Annotations.Component
         internal static uint DefaultMinBubbleHeight
         {
             get
-            {   uint height;
+            {
                 int buttonpanelheight, resizeheight; 
 
                 using (ro_imagedata_AudioPanel.UIContext.Access())
@@ -828,11 +820,9 @@ namespace MS.Internal.Annotations.Component
                 }
 
                                 
-                height = (uint)(DefaultTitleBarHeight + 
+                return (uint)(DefaultTitleBarHeight + 
                     buttonpanelheight + 
                     2 * MarginOfAudioPanel + resizeheight);
-
-                return height;
             }
         }
 
@@ -1835,8 +1825,7 @@ namespace MS.Internal.Annotations.Component
 
             playbt.SetValue(FrameworkElement.WidthProperty, len1);
             playbt.SetValue(FrameworkElement.HeightProperty, len2);
-            Style _playbtStyle = CreateDefaultAudioBigButtonStyle(color);
-            playbt.SetValue(Button.StyleProperty, _playbtStyle);
+            playbt.SetValue(Button.StyleProperty, CreateDefaultAudioBigButtonStyle(color));
             stackPanel.AppendChild(playbt);
 
             // Create Record button
@@ -1857,8 +1846,7 @@ namespace MS.Internal.Annotations.Component
 
             recordbt.SetValue(FrameworkElement.WidthProperty, len1);
             recordbt.SetValue(FrameworkElement.HeightProperty, len2);
-            Style _recordbtStyle = CreateDefaultAudioSmallButtonStyle(color);
-            recordbt.SetValue(Button.StyleProperty, _recordbtStyle);
+            recordbt.SetValue(Button.StyleProperty, CreateDefaultAudioSmallButtonStyle(color));
             stackPanel.AppendChild(recordbt);
             
             // Embeded into a border
