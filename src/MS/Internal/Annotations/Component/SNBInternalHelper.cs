@@ -229,9 +229,9 @@ namespace MS.Internal.Annotations.Component
                 // recoloured. Fully transparent pixels and coloured pixels pass through unchanged.
                 if(rawPixels[i*4 + 3] != 0 && rawPixels[i*4 + 0] == rawPixels[i*4 + 1] && rawPixels[i*4 + 1] == rawPixels[i*4 + 2])
                 {
-                    int cB = rawPixels[i*4 + 2] - offRTemplate;
+                    int cR = rawPixels[i*4 + 2] - offRTemplate;
                     int cG = rawPixels[i*4 + 1] - offGTemplate;
-                    int cR = rawPixels[i*4 + 0] - offBTemplate;
+                    int cB = rawPixels[i*4 + 0] - offBTemplate;
                     
                     // Results are clamped to 0..255 before narrowing to byte, so the shifted
                     // values cannot wrap around.
@@ -243,9 +243,9 @@ namespace MS.Internal.Annotations.Component
                     cG = cG > 0xff ? 0xff : cG;
                     cR = cR > 0xff ? 0xff : cR;
 
-                    rawPixels[i*4 + 0] = (byte)cR;
+                    rawPixels[i*4 + 0] = (byte)cB;
                     rawPixels[i*4 + 1] = (byte)cG;
-                    rawPixels[i*4 + 2] = (byte)cB;
+                    rawPixels[i*4 + 2] = (byte)cR;
                 }
             }
 
@@ -793,10 +793,10 @@ namespace MS.Internal.Annotations.Component
             }
 
             // Caption
-            XmlNode valueNode2 = rootNode.SelectSingleNode("sb:Caption", nsmgr);
-            if (valueNode2 != null)
+            XmlNode nodeCaption = rootNode.SelectSingleNode("sb:Caption", nsmgr);
+            if (nodeCaption != null)
             {
-                data.MetaData.Caption = valueNode2.InnerText;
+                data.MetaData.Caption = nodeCaption.InnerText;
             }
         }
 

@@ -213,24 +213,24 @@ namespace MS.Internal.Annotations.Component
             // One menu item per entry in ro_miIDs. Row ki of ro_miMenuDef must describe the same
             // item as ro_miIDs[ki], with the header in column 0 and the enabled flag in column 1.
             // A "-" entry becomes a separator and its definition row is ignored.
-            FrameworkElementFactory[] _chmi = new FrameworkElementFactory[SNBConstants.ro_miIDs.Length];
+            FrameworkElementFactory[] menuItems = new FrameworkElementFactory[SNBConstants.ro_miIDs.Length];
             int ki = 0;
-            for (ki = 0; ki < _chmi.Length; ki++)
+            for (ki = 0; ki < menuItems.Length; ki++)
             {
-                _chmi[ki] = new FrameworkElementFactory(typeof(MenuItem));
+                menuItems[ki] = new FrameworkElementFactory(typeof(MenuItem));
 
                 // Add a seperator
                 if (SNBConstants.ro_miIDs[ki] == "-")
                 {
-                    _chmi[ki].SetValue(MenuItem.ModeProperty, MenuItemMode.Seperator);
+                    menuItems[ki].SetValue(MenuItem.ModeProperty, MenuItemMode.Seperator);
                 }
                 else
                 {
-                    _chmi[ki].SetValue(MenuItem.IDProperty, SNBConstants.ro_miIDs[ki]);
-                    _chmi[ki].SetValue(MenuItem.HeaderProperty, SNBConstants.ro_miMenuDef[ki, 0]);
-                    _chmi[ki].SetValue(MenuItem.IsEnabledProperty, SNBConstants.ro_miMenuDef[ki, 1]);
+                    menuItems[ki].SetValue(MenuItem.IDProperty, SNBConstants.ro_miIDs[ki]);
+                    menuItems[ki].SetValue(MenuItem.HeaderProperty, SNBConstants.ro_miMenuDef[ki, 0]);
+                    menuItems[ki].SetValue(MenuItem.IsEnabledProperty, SNBConstants.ro_miMenuDef[ki, 1]);
                 }
-                toolsMenuItem_tools.AppendChild(_chmi[ki]);
+                toolsMenuItem_tools.AppendChild(menuItems[ki]);
             }
             #endregion Setup Tools Menu Items
 
@@ -582,7 +582,7 @@ namespace MS.Internal.Annotations.Component
             if (_isDefaultToggleAudioButtonStyle)
                 SetDefaultToolbarButtonStyle(StickyNoteBubble.Part.ToggleAudioUI, color);
 
-            if (_isDefaultToggleAudioInputStyle)
+            if (_isDefaultToggleInputStyle)
                 SetDefaultToolbarButtonStyle(StickyNoteBubble.Part.ToggleInput, color);
 
             if (_isDefaultAudioPanelStyle)
@@ -1152,11 +1152,11 @@ namespace MS.Internal.Annotations.Component
         /// </summary>
         private static Style CreateDefaultAudioBigButtonStyle(Color color)
         {
-            Style _btnstyle = new Style(typeof(Button));
+            Style btnstyle = new Style(typeof(Button));
 
             ImageData btnFrameImage = SNBInternalHelper.MapImageColors(ro_imagedata_player_bigbtn, color);
             ImageData btnInactivePlayImage = SNBInternalHelper.MapImageColors(ro_imagedata_player_play_inactive, color);
-            ImageData btnInactiveRecImage = SNBInternalHelper.MapImageColors(ro_imagedata_player_pause_inactive, color);
+            ImageData btnInactivePauseImage = SNBInternalHelper.MapImageColors(ro_imagedata_player_pause_inactive, color);
 
             // play image.
             ImageData playImageN = SNBInternalHelper.CombineImages(btnFrameImage.PixelWidth, btnFrameImage.PixelHeight, btnFrameImage, ro_imagedata_player_playbtn);
@@ -1191,7 +1191,7 @@ namespace MS.Internal.Annotations.Component
             // affect layout, so the button does not move its neighbours.
             presedtrigger.SetValue("ABbtnDecor", TransformDecorator.TransformProperty, new TranslateTransform(1, 1));
             
-            _btnstyle.VisualTriggers.Add(presedtrigger);
+            btnstyle.VisualTriggers.Add(presedtrigger);
 
             MultiPropertyTrigger playstatetrigger = new MultiPropertyTrigger();
 
@@ -1209,7 +1209,7 @@ namespace MS.Internal.Annotations.Component
             // the disabled default.
             playstatetrigger.SetValue(Button.BackgroundProperty, new ImageBrush(playImageN));
             playstatetrigger.SetValue(FrameworkElement.IsEnabledProperty, true);
-            _btnstyle.VisualTriggers.Add(playstatetrigger);
+            btnstyle.VisualTriggers.Add(playstatetrigger);
 
             //hover
             playstatetrigger = new MultiPropertyTrigger();
@@ -1230,7 +1230,7 @@ namespace MS.Internal.Annotations.Component
             playstatetrigger.Conditions.Add(hovercondition);
 
             playstatetrigger.SetValue(Button.BackgroundProperty, new ImageBrush(playImageH));
-            _btnstyle.VisualTriggers.Add(playstatetrigger);
+            btnstyle.VisualTriggers.Add(playstatetrigger);
 
             playstatetrigger = new MultiPropertyTrigger();
 
@@ -1241,7 +1241,7 @@ namespace MS.Internal.Annotations.Component
 
             playstatetrigger.SetValue(Button.BackgroundProperty, new ImageBrush(playImageN));
             playstatetrigger.SetValue(FrameworkElement.IsEnabledProperty, true);
-            _btnstyle.VisualTriggers.Add(playstatetrigger);
+            btnstyle.VisualTriggers.Add(playstatetrigger);
 
             playstatetrigger = new MultiPropertyTrigger();
 
@@ -1256,7 +1256,7 @@ namespace MS.Internal.Annotations.Component
             playstatetrigger.Conditions.Add(hovercondition);
             
             playstatetrigger.SetValue(Button.BackgroundProperty, new ImageBrush(playImageH));
-            _btnstyle.VisualTriggers.Add(playstatetrigger);
+            btnstyle.VisualTriggers.Add(playstatetrigger);
 
             playstatetrigger = new MultiPropertyTrigger();
 
@@ -1268,7 +1268,7 @@ namespace MS.Internal.Annotations.Component
             playstatetrigger.SetValue(Button.BackgroundProperty, new ImageBrush(pauseImageN));
             playstatetrigger.SetValue(FrameworkElement.IsEnabledProperty, true);
             playstatetrigger.SetValue(Button.ToolTipProperty, SNBInternalHelper.GetLocString(SNBConstants.c_idTTPause));
-            _btnstyle.VisualTriggers.Add(playstatetrigger);
+            btnstyle.VisualTriggers.Add(playstatetrigger);
 
             playstatetrigger = new MultiPropertyTrigger();
 
@@ -1283,24 +1283,24 @@ namespace MS.Internal.Annotations.Component
             playstatetrigger.Conditions.Add(hovercondition);
             
             playstatetrigger.SetValue(Button.BackgroundProperty, new ImageBrush(pauseImageH));
-            _btnstyle.VisualTriggers.Add(playstatetrigger);
+            btnstyle.VisualTriggers.Add(playstatetrigger);
 
             PropertyTrigger propertytrigger = new PropertyTrigger();
 
             propertytrigger.Property = StickyNoteBubble.AudioStateProperty;
             // During recording, the button shows the inactive pause image and is disabled.
             propertytrigger.Value = SNBAudioState.State.Record;
-            propertytrigger.SetValue(Button.BackgroundProperty, new ImageBrush(btnInactiveRecImage));
+            propertytrigger.SetValue(Button.BackgroundProperty, new ImageBrush(btnInactivePauseImage));
             propertytrigger.SetValue(FrameworkElement.IsEnabledProperty, false);
 
-            _btnstyle.VisualTriggers.Add(propertytrigger);
+            btnstyle.VisualTriggers.Add(propertytrigger);
 
-            _btnstyle.SetValue(Button.BackgroundProperty, new ImageBrush(btnInactivePlayImage));
-            _btnstyle.SetValue(FrameworkElement.IsEnabledProperty, false);
-            _btnstyle.SetValue(Button.ToolTipProperty, SNBInternalHelper.GetLocString(SNBConstants.c_idTTPlay));
+            btnstyle.SetValue(Button.BackgroundProperty, new ImageBrush(btnInactivePlayImage));
+            btnstyle.SetValue(FrameworkElement.IsEnabledProperty, false);
+            btnstyle.SetValue(Button.ToolTipProperty, SNBInternalHelper.GetLocString(SNBConstants.c_idTTPlay));
             
-            _btnstyle.VisualTree = abbutton;
-            return _btnstyle;
+            btnstyle.VisualTree = abbutton;
+            return btnstyle;
         }
                 
         /// <summary>
@@ -1310,7 +1310,7 @@ namespace MS.Internal.Annotations.Component
         /// </summary>
         private static Style CreateDefaultAudioSmallButtonStyle(Color color)
         {
-            Style _btnstyle = new Style(typeof(Button));
+            Style btnstyle = new Style(typeof(Button));
 
             ImageData btnFrameImage = SNBInternalHelper.MapImageColors(ro_imagedata_player_smallbtn, color);
             ImageData btnInactiveRecImage = SNBInternalHelper.MapImageColors(ro_imagedata_player_rec_inactive, color);
@@ -1345,7 +1345,7 @@ namespace MS.Internal.Annotations.Component
 
             presedtrigger.SetValue("ASbtnDecor", TransformDecorator.TransformProperty, new TranslateTransform(1, 1));
             
-            _btnstyle.VisualTriggers.Add(presedtrigger);
+            btnstyle.VisualTriggers.Add(presedtrigger);
             
             MultiPropertyTrigger recordstatetrigger = new MultiPropertyTrigger();
 
@@ -1361,7 +1361,7 @@ namespace MS.Internal.Annotations.Component
 
             recordstatetrigger.SetValue(Button.BackgroundProperty, new ImageBrush(recImageN));
             recordstatetrigger.SetValue(FrameworkElement.IsEnabledProperty, true);
-            _btnstyle.VisualTriggers.Add(recordstatetrigger);
+            btnstyle.VisualTriggers.Add(recordstatetrigger);
             //hover
             recordstatetrigger = new MultiPropertyTrigger();
 
@@ -1381,7 +1381,7 @@ namespace MS.Internal.Annotations.Component
             recordstatetrigger.Conditions.Add(hovercondition);
 
             recordstatetrigger.SetValue(Button.BackgroundProperty, new ImageBrush(recImageH));
-            _btnstyle.VisualTriggers.Add(recordstatetrigger);
+            btnstyle.VisualTriggers.Add(recordstatetrigger);
 
             recordstatetrigger = new MultiPropertyTrigger();
 
@@ -1393,7 +1393,7 @@ namespace MS.Internal.Annotations.Component
             recordstatetrigger.SetValue(Button.BackgroundProperty, new ImageBrush(stopImageN));
             recordstatetrigger.SetValue(FrameworkElement.IsEnabledProperty, true);
             recordstatetrigger.SetValue(Button.ToolTipProperty, SNBInternalHelper.GetLocString(SNBConstants.c_idTTStop));
-            _btnstyle.VisualTriggers.Add(recordstatetrigger);
+            btnstyle.VisualTriggers.Add(recordstatetrigger);
 
             recordstatetrigger = new MultiPropertyTrigger();
 
@@ -1408,7 +1408,7 @@ namespace MS.Internal.Annotations.Component
             recordstatetrigger.Conditions.Add(hovercondition);
 
             recordstatetrigger.SetValue(Button.BackgroundProperty, new ImageBrush(stopImageH));
-            _btnstyle.VisualTriggers.Add(recordstatetrigger);
+            btnstyle.VisualTriggers.Add(recordstatetrigger);
 
              recordstatetrigger = new MultiPropertyTrigger();
 
@@ -1420,7 +1420,7 @@ namespace MS.Internal.Annotations.Component
             recordstatetrigger.SetValue(Button.BackgroundProperty, new ImageBrush(stopImageN));
             recordstatetrigger.SetValue(FrameworkElement.IsEnabledProperty, true);
             recordstatetrigger.SetValue(Button.ToolTipProperty, SNBInternalHelper.GetLocString(SNBConstants.c_idTTStop));
-            _btnstyle.VisualTriggers.Add(recordstatetrigger);
+            btnstyle.VisualTriggers.Add(recordstatetrigger);
             // hover
             recordstatetrigger = new MultiPropertyTrigger();
 
@@ -1435,7 +1435,7 @@ namespace MS.Internal.Annotations.Component
             recordstatetrigger.Conditions.Add(hovercondition);
 
             recordstatetrigger.SetValue(Button.BackgroundProperty, new ImageBrush(stopImageH));
-            _btnstyle.VisualTriggers.Add(recordstatetrigger);
+            btnstyle.VisualTriggers.Add(recordstatetrigger);
 
             recordstatetrigger = new MultiPropertyTrigger();
 
@@ -1447,7 +1447,7 @@ namespace MS.Internal.Annotations.Component
             recordstatetrigger.SetValue(Button.BackgroundProperty, new ImageBrush(stopImageN));
             recordstatetrigger.SetValue(FrameworkElement.IsEnabledProperty, true);
             recordstatetrigger.SetValue(Button.ToolTipProperty, SNBInternalHelper.GetLocString(SNBConstants.c_idTTStop));
-            _btnstyle.VisualTriggers.Add(recordstatetrigger);
+            btnstyle.VisualTriggers.Add(recordstatetrigger);
             //hover
             recordstatetrigger = new MultiPropertyTrigger();
 
@@ -1462,21 +1462,21 @@ namespace MS.Internal.Annotations.Component
             recordstatetrigger.Conditions.Add(hovercondition);
 
             recordstatetrigger.SetValue(Button.BackgroundProperty, new ImageBrush(stopImageH));
-            _btnstyle.VisualTriggers.Add(recordstatetrigger);
+            btnstyle.VisualTriggers.Add(recordstatetrigger);
 
-            _btnstyle.SetValue(Button.BackgroundProperty, new ImageBrush(btnInactiveRecImage));
-            _btnstyle.SetValue(FrameworkElement.IsEnabledProperty, false);
-            _btnstyle.SetValue(Button.ToolTipProperty, SNBInternalHelper.GetLocString(SNBConstants.c_idTTRecord));
+            btnstyle.SetValue(Button.BackgroundProperty, new ImageBrush(btnInactiveRecImage));
+            btnstyle.SetValue(FrameworkElement.IsEnabledProperty, false);
+            btnstyle.SetValue(Button.ToolTipProperty, SNBInternalHelper.GetLocString(SNBConstants.c_idTTRecord));
 
-            _btnstyle.VisualTree = abbutton;
-            return _btnstyle;
+            btnstyle.VisualTree = abbutton;
+            return btnstyle;
         }
 
         private static Style CreateDefaultAudioSliderStyle(Color color)
         {
-            Style _thumbstyle;
+            Style thumbstyle;
 
-            Style _slidestyle = new Style(typeof(SNBAudioSlider));
+            Style slidestyle = new Style(typeof(SNBAudioSlider));
 
             ImageData gutterImageN = SNBInternalHelper.MapImageColors(ro_imagedata_player_gutter, color);
             ImageData thumbImageN = SNBInternalHelper.MapImageColors(ro_imagedata_player_thumb, color);
@@ -1487,7 +1487,7 @@ namespace MS.Internal.Annotations.Component
             // gives -2.
             int gutterVerticalOffset = (gutterImageN.PixelHeight - thumbImageN.PixelHeight) / 2;
 
-            FrameworkElementFactory m_sliderborder = new FrameworkElementFactory(typeof(SNBAudioSilderBorder));
+            FrameworkElementFactory sliderborder = new FrameworkElementFactory(typeof(SNBAudioSilderBorder));
 
             FrameworkElementFactory gutterDeco = new FrameworkElementFactory(typeof(TransformDecorator)); 
 
@@ -1504,21 +1504,21 @@ namespace MS.Internal.Annotations.Component
             thumb.SetValue(FrameworkElement.WidthProperty, thumbWidth);
             thumb.SetValue(FrameworkElement.HeightProperty, thumbHeight);
 
-            _thumbstyle = new Style(typeof(Thumb));
+            thumbstyle = new Style(typeof(Thumb));
             FrameworkElementFactory thumbLook = new FrameworkElementFactory(typeof(Border));
             thumbLook.SetValue(Border.BackgroundProperty, new ImageBrush(thumbImageN));
-            _thumbstyle.VisualTree = thumbLook;
-            thumb.SetValue(FrameworkElement.StyleProperty, _thumbstyle);
+            thumbstyle.VisualTree = thumbLook;
+            thumb.SetValue(FrameworkElement.StyleProperty, thumbstyle);
 
             gutterDeco.SetValue(TransformDecorator.TransformProperty, new TranslateTransform(0, gutterVerticalOffset));
             gutterDeco.SetValue(TransformDecorator.AffectsLayoutProperty, false);
 
             gutterDeco.AppendChild(thumb);
-            m_sliderborder.AppendChild(gutterDeco);
+            sliderborder.AppendChild(gutterDeco);
 
-            _slidestyle.VisualTree = m_sliderborder;
+            slidestyle.VisualTree = sliderborder;
 
-            return _slidestyle;
+            return slidestyle;
         }
         #endregion Audio Style Creators
         
@@ -1609,7 +1609,7 @@ namespace MS.Internal.Annotations.Component
             if (_toolbuttons[StickyNoteBubble.Part.ToggleInput] != null && _toolbuttons[StickyNoteBubble.Part.ToggleInput].GetValue(FrameworkElement.StyleProperty) == null)
             {
                 SetDefaultToolbarButtonStyle(StickyNoteBubble.Part.ToggleInput, defaultColor);
-                _isDefaultToggleAudioInputStyle = true;
+                _isDefaultToggleInputStyle = true;
             }
 
             if (AudioPanel != null && AudioPanel.GetValue(FrameworkElement.StyleProperty) == null)
@@ -1936,15 +1936,15 @@ namespace MS.Internal.Annotations.Component
 
         private void OnIsFocusedChanged(Object sender, DependencyPropertyChangedEventArgs args)
         {
-            bool oldHasFocus = (bool)args.NewValue;
+            bool hasFocus = (bool)args.NewValue;
             
             if (Mouse.LeftButton == MouseButtonState.Pressed)
             {
-                oldHasFocus = false;
+                hasFocus = false;
             }
             
             Button b = sender as Button;
-            b.SetValue(Border.BorderBrushProperty, new SolidColorBrush(oldHasFocus ? Colors.Black : Colors.Transparent)); b.SetValue(Border.BorderThicknessProperty, new Thickness(new Length(oldHasFocus ? 1 : 0)));
+            b.SetValue(Border.BorderBrushProperty, new SolidColorBrush(hasFocus ? Colors.Black : Colors.Transparent)); b.SetValue(Border.BorderThicknessProperty, new Thickness(new Length(hasFocus ? 1 : 0)));
         }
 
 
@@ -1956,13 +1956,13 @@ namespace MS.Internal.Annotations.Component
         /// </summary>
         private void TransformContent(bool restore)
         {
-            ScrollViewer _content = ContentElement as ScrollViewer;
-            StickyNoteBubbleContentArea _contentSite = ContentArea;
+            ScrollViewer content = ContentElement as ScrollViewer;
+            StickyNoteBubbleContentArea contentSite = ContentArea;
 
-            if (_content == null || _contentSite == null)
+            if (content == null || contentSite == null)
                 return;
 
-            TransformDecorator presenter = ((IVisual)_contentSite).Parent as TransformDecorator;
+            TransformDecorator presenter = ((IVisual)contentSite).Parent as TransformDecorator;
             if (presenter == null)
                 return;
 
@@ -1970,24 +1970,24 @@ namespace MS.Internal.Annotations.Component
             {
                 // no longer transform the content to adapt the content site, no indicator for user that scrollbar will disappear.
                 presenter.ClearValue(TransformDecorator.TransformProperty);
-                _content.SetValue(ScrollViewer.ScrollerVisibilityXProperty, ScrollerVisibility.Auto);
-                _content.SetValue(ScrollViewer.ScrollerVisibilityYProperty, ScrollerVisibility.Auto);
-                _content.SetValue(ScrollViewer.OffsetXProperty, _cachedScrollOffsetX);
-                _content.SetValue(ScrollViewer.OffsetYProperty, _cachedScrollOffsetY);
+                content.SetValue(ScrollViewer.ScrollerVisibilityXProperty, ScrollerVisibility.Auto);
+                content.SetValue(ScrollViewer.ScrollerVisibilityYProperty, ScrollerVisibility.Auto);
+                content.SetValue(ScrollViewer.OffsetXProperty, _cachedScrollOffsetX);
+                content.SetValue(ScrollViewer.OffsetYProperty, _cachedScrollOffsetY);
             }
             else
             {
                 Size measuredSize = new Size();
 
-                if (_content.IsMeasureValid)
-                    measuredSize = _content.DesiredSize;
+                if (content.IsMeasureValid)
+                    measuredSize = content.DesiredSize;
                 else
                 {
                     Size infinitSize = new Size(Double.PositiveInfinity, Double.PositiveInfinity);
-                    measuredSize = FrameworkElement.MeasureChildHelper(_content, infinitSize, infinitSize);
+                    measuredSize = FrameworkElement.MeasureChildHelper(content, infinitSize, infinitSize);
                 }
 
-                Size idealSize = FrameworkElement.MeasureChildHelper(_contentSite, measuredSize, measuredSize);
+                Size idealSize = FrameworkElement.MeasureChildHelper(contentSite, measuredSize, measuredSize);
 
                 // The scale is the smaller of the two ratios. Example: visible 200 x 100 and
                 // content 400 x 150 give min(0.5, 0.667) = 0.5. A zero content size makes the
@@ -2001,13 +2001,13 @@ namespace MS.Internal.Annotations.Component
                 {
                     // The offsets are saved before they are reset to 0, so that a later restore
                     // returns to the same scroll position.
-                    _cachedScrollOffsetX = (double)_content.GetValue(ScrollViewer.OffsetXProperty);
-                    _cachedScrollOffsetY = (double)_content.GetValue(ScrollViewer.OffsetYProperty);
+                    _cachedScrollOffsetX = (double)content.GetValue(ScrollViewer.OffsetXProperty);
+                    _cachedScrollOffsetY = (double)content.GetValue(ScrollViewer.OffsetYProperty);
 
-                    _content.SetValue(ScrollViewer.ScrollerVisibilityXProperty, ScrollerVisibility.Visible);
-                    _content.SetValue(ScrollViewer.ScrollerVisibilityYProperty, ScrollerVisibility.Visible);
-                    _content.SetValue(ScrollViewer.OffsetXProperty, (double)0);
-                    _content.SetValue(ScrollViewer.OffsetYProperty, (double)0);
+                    content.SetValue(ScrollViewer.ScrollerVisibilityXProperty, ScrollerVisibility.Visible);
+                    content.SetValue(ScrollViewer.ScrollerVisibilityYProperty, ScrollerVisibility.Visible);
+                    content.SetValue(ScrollViewer.OffsetXProperty, (double)0);
+                    content.SetValue(ScrollViewer.OffsetYProperty, (double)0);
 
                     System.Windows.Media.ScaleTransform newtransform = new ScaleTransform(scale, scale);
                     presenter.SetValue(TransformDecorator.TransformProperty, newtransform);
@@ -2187,7 +2187,7 @@ namespace MS.Internal.Annotations.Component
 
         private bool _isDefaultClearButtonStyle;
         private bool _isDefaultToggleAudioButtonStyle;
-        private bool _isDefaultToggleAudioInputStyle;
+        private bool _isDefaultToggleInputStyle;
 
         private bool _isDefaultAudioPanelStyle;
 
