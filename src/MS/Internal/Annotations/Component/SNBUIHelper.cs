@@ -115,7 +115,7 @@ namespace MS.Internal.Annotations.Component
             SNBInternalHelper.MapImageColors(ro_imagedata_icon_button_down, baseColor);
 
             // Create a style for window chrome, note: don't change the name of the elements
-            #region Nromal Window Layout Defintion
+            #region Normal Window Layout Definition
             FrameworkElementFactory normalPanel = new FrameworkElementFactory(typeof(DockPanel), "NormalDockPanel");
             normalPanel.SetValue(FrameworkElement.WidthProperty, new Length(100, UnitType.Percent));
             normalPanel.SetValue(FrameworkElement.HeightProperty, new Length(100, UnitType.Percent));
@@ -352,7 +352,7 @@ namespace MS.Internal.Annotations.Component
             bottomPanel.AppendChild(urlHyperlink);
 
 
-            #endregion Nromal Window Layout Defintion
+            #endregion Normal Window Layout Definition
             
             #region Audio Panel Layout Definition
 
@@ -2118,7 +2118,7 @@ namespace MS.Internal.Annotations.Component
                 }
             }
         
-            #region Date Member
+            #region Data Member
             
             private StickyNoteBubble _bubbleroot;
 
@@ -2197,7 +2197,7 @@ namespace MS.Internal.Annotations.Component
 
         #endregion Data member
 
-        #region Ressouces
+        #region Resources
 
 
         private static readonly ImageData ro_imagedata_BubbleBody = SNBInternalHelper.LoadImage("stickynotebubble/sticky.png");
@@ -2265,7 +2265,7 @@ namespace MS.Internal.Annotations.Component
         // arrow for attach/detach
         private static readonly ImageData ro_imagedata_player_expandbtn = SNBInternalHelper.LoadImage("stickynotebubble/expand_button.png");
 
-        #endregion Ressouces
+        #endregion Resources
 
         #region For remembering position and size (before getting to flat state)
 
